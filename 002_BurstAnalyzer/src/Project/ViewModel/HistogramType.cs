@@ -1,0 +1,4 @@
+namespace Burst_Analyzer.Project.ViewModel
+{
+    public enum HistogramType { Hist1D, Hist2D }
+}

@@ -1,0 +1,42 @@
+namespace Burst_Analyzer.Project.ViewModel
+{
+  using System.Collections.Generic;
+
+  public class NewDataSetViewModel : WorkspaceViewModel
+  {
+    #region Properties
+    public object DisplayName { get; set; }
+    public List<string> DataSetTypes { get; set; }
+    public int SelectedIndex { get; set; }
+    public int DataSetType
+    {
+      get
+      {
+        switch(this.SelectedIndex)
+        {
+          case 0:
+            return 2;
+          case 1: 
+            return 3;
+          default:
+            return 2;
+            
+        }
+      }
+    }
+    #endregion
+
+    public NewDataSetViewModel()
+    {
+      this.CanClose = false;
+
+      this.DataSetTypes = new List<string>();
+      this.DataSetTypes.Add("Bursts");
+      this.DataSetTypes.Add("Steps");
+
+      this.SelectedIndex = 0;
+
+      this.DisplayName = "     ";
+    }
+  }
+}
