@@ -1,10 +1,5 @@
 namespace Burst_Analyzer
 {
-    public enum ChartAuxModes
-    {
-        ACF, CCF, AuxiliaryFunction
-    }
-
     public static class ChartAuxiliary
     {
         public static bool SynchedWithMainChart

@@ -18,13 +18,8 @@ using Microsoft.Research.DynamicDataDisplay.PointMarkers;
 using Microsoft.Research.DynamicDataDisplay.Navigation;
 namespace Burst_Analyzer
 {
-    public partial class WindowMain : Microsoft.Windows.Controls.Ribbon.RibbonWindow
+    public partial class WindowMain : System.Windows.Controls.Ribbon.RibbonWindow
     {
-        enum AdornerResizeMode
-        {
-            None, Move, ResizeLeft, ResizeRight
-        };
-
         #region FcsChart
 
         #region Idx-Charts

@@ -17,12 +17,10 @@ using Microsoft.Research.DynamicDataDisplay.PointMarkers;
 
 using CalvaTo;
 
-using Burst_Analyzer.BurstHandling;
 using Burst_Analyzer.Configuration;
 using Burst_Analyzer.CurveFit;
 using Burst_Analyzer.DataFileHandling;
 using Burst_Analyzer.FCS;
-using Burst_Analyzer.FileExport;
 using Burst_Analyzer.Project;
 using Burst_Analyzer.Project.ViewModel;
 using System.Windows.Shell;
@@ -33,7 +31,7 @@ namespace Burst_Analyzer
     /// Interaction logic for MainWindow.xaml
     /// </summary>
     [AppType("BurstAnalyzer", version = 1.2), LicenseProvider(typeof(BhLicenseProvider))]
-    public partial class WindowMain : Microsoft.Windows.Controls.Ribbon.RibbonWindow
+    public partial class WindowMain : System.Windows.Controls.Ribbon.RibbonWindow
     {
         #region Public properties and fields
         public string StdToolTipText { get; set; }
@@ -84,7 +82,6 @@ namespace Burst_Analyzer
         ChartAdornerManager cam = new ChartAdornerManager();
 
         private ClassSpcFile spcDataFile;
-        Burst_Analyzer.DataFileHandling.PhotonHandling photonHandling = new Burst_Analyzer.DataFileHandling.PhotonHandling();
 
         List<LineGraph> lineGraphMain;
         List<LineGraph> lineGraphIdx;
@@ -284,7 +281,7 @@ namespace Burst_Analyzer
 
             for (int i = 0; i < this.project.Config.ParamTimeTraces.TimeTraceList.Count; i++)
             {
-                var ttb = new Microsoft.Windows.Controls.Ribbon.RibbonToggleButton();
+                var ttb = new System.Windows.Controls.Ribbon.RibbonToggleButton();
                 ttb.Label = (i + 1).ToString();
                 ttb.DataContext = this.project.Config.ParamTimeTraces.TimeTraceList[i];
                 this.spTracesVisibility.Children.Add(ttb);
@@ -302,7 +299,7 @@ namespace Burst_Analyzer
             Binding bindingFcsRange = new Binding("AutoUpdateChart");
             bindingFcsRange.Source = this.project.Config.ParamFcs;
             bindingFcsRange.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-            this.rtbFcsRange.SetBinding(Microsoft.Windows.Controls.Ribbon.RibbonToggleButton.IsCheckedProperty, bindingFcsRange);
+            this.rtbFcsRange.SetBinding(System.Windows.Controls.Ribbon.RibbonToggleButton.IsCheckedProperty, bindingFcsRange);
 
             Binding bindingPointsPerCascade = new Binding("PointsPerCascade");
             bindingPointsPerCascade.Source = this.project.Config.ParamFcs;

@@ -10,18 +10,14 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using Microsoft.Research.DynamicDataDisplay.Charts;
 using CalvaTo;
 
 using Burst_Analyzer.CurveFit;
-using Burst_Analyzer.CursorTools;
 using Burst_Analyzer.DataFileHandling;
 using Burst_Analyzer.FCS;
-using Burst_Analyzer.GraphAddons;
 using Burst_Analyzer.Project;
-using Burst_Analyzer.UserInterface;
-using Burst_Analyzer.UserInterface.UIElementHandling;
 
 
 namespace Burst_Analyzer

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Burst_Analyzer.Configuration;
 using Burst_Analyzer.CurveFit;
 using Burst_Analyzer.DataFileHandling;
-using Burst_Analyzer.DecayModels;
 using Burst_Analyzer.Dialogs;
 using Burst_Analyzer.Project;
 using Burst_Analyzer.ProgressBar;

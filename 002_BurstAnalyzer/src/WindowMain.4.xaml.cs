@@ -1,12 +1,8 @@
 using CalvaTo;
-using Burst_Analyzer.Batch;
-using Burst_Analyzer.Bh;
 using Burst_Analyzer.Configuration;
 using Burst_Analyzer.CurveFit;
 using Burst_Analyzer.Dialogs;
-using Burst_Analyzer.Export;
 using Burst_Analyzer.FCS;
-using Burst_Analyzer.Logfile;
 using Burst_Analyzer.Project;
 using Microsoft.Research.DynamicDataDisplay;
 using Microsoft.Research.DynamicDataDisplay.Charts;
@@ -24,15 +20,13 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.ComponentModel;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 
 namespace Burst_Analyzer
 {
     /// <summary>
     /// Interaction logic for WindowMain.xaml
     /// </summary>
-    [AppType("BurstAnalyzer", version = 1.2)]
-    [LicenseProvider(typeof(BhLicenseProvider))]
     public partial class WindowMain
     {
         private void UpdateCorrFit_Click(object sender, RoutedEventArgs e)

@@ -1,6 +1,6 @@
 using System.Windows.Input;
 using Burst_Analyzer.DataFileHandling;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 
 
 namespace Burst_Analyzer {

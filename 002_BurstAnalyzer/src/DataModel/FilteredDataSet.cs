@@ -2,6 +2,12 @@ namespace Burst_Analyzer.DataModel
 {
 	public class FilteredDataSet
 	{
+		public static class DataSetTypeCode
+		{
+			public const int Bursts = Const.DataSetType_BurstSet;
+			public const int Steps = Const.DataSetType_StepSet;
+		}
+
 		public FilteredDataSet(int dataSetType)
 		{
 			this.DataSetType = dataSetType;

@@ -23,6 +23,14 @@ namespace Burst_Analyzer.Project
     [XmlRoot("Project")]
     public class ProjectTree : ProjectTreeVersion
     {
+        public const int CurrentVersion = Const.ProjectFileVersion;
+
+        public static class FileVersionCodes
+        {
+            public const int OriginalFileVersion = 1;
+            public const int Version_2 = Const.ProjectFileVersion;
+        }
+
         #region public properties to save
 
         public string AppVersion { get; set; }

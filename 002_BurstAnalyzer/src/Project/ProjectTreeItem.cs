@@ -16,7 +16,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using Burst_Analyzer.Configuration;
-using Burst_Analyzer.Data;
 using Burst_Analyzer.DataModel;
 using Burst_Analyzer.Project.View;
 

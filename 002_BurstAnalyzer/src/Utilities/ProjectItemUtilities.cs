@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Text;
 using System.IO;
             
-using Burst_Analyzer.SmartFileRecognition;
 using Burst_Analyzer.DataFileHandling;
 using Burst_Analyzer.Configuration;
 
@@ -51,7 +50,7 @@ namespace Burst_Analyzer.Utilities
 
         public void SetFile( string filename )
             {
-            dataFile = new ClassSpcFile( filename, 16, SpcFileType.TttrMode );
+            dataFile = new ClassSpcFile( filename, 16, Const.TimeTraceCountMax );
             photonHandling = null;
             if ( !dataFile.AreIndexFilesCreated() )
                 throw new FileLoadException( "Index file is not yet created!", filename );

@@ -6,7 +6,6 @@ namespace Burst_Analyzer.Project.ViewModel
   using System.Windows.Input;
 
   using Burst_Analyzer.DataModel.Histogram;
-  using Burst_Analyzer.Project.Model;
   using Burst_Analyzer.Utilities;
   using Microsoft.Research.DynamicDataDisplay.DataSources;
   using System.Linq;

@@ -11,7 +11,6 @@ namespace Burst_Analyzer.Project.ViewModel
     using System.Windows;
     using System.Xml.Serialization;
 
-    using Burst_Analyzer.Utilities.HDF5;
     using Microsoft.Research.DynamicDataDisplay.DataSources;
     using Burst_Analyzer.Utilities;
 

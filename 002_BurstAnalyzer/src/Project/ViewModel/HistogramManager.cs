@@ -8,7 +8,6 @@ using System.Windows.Input;
 
 using Burst_Analyzer.DataModel;
 using Burst_Analyzer.DataModel.Histogram;
-using Burst_Analyzer.View.Dock;
 
 
 namespace Burst_Analyzer.Project.ViewModel

@@ -1,6 +1,5 @@
 using Burst_Analyzer.DataModel;
 using Burst_Analyzer.DataModel.Histogram;
-using Burst_Analyzer.Histogram.ViewModel;
 using Burst_Analyzer.Utilities;
 using System;
 using System.Collections.Generic;
