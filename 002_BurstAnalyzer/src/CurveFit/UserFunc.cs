@@ -101,7 +101,7 @@ namespace Burst_Analyzer.CurveFit
             cpr.GenerateInMemory = true;
             cpr.GenerateExecutable = false;
             cpr.IncludeDebugInformation = true;
-            cpr.ReferencedAssemblies.Add("system.dll");
+            cpr.ReferencedAssemblies.Add("System.dll");
 
             compilerResults = cp.CompileAssemblyFromSource(cpr, src);
 
@@ -129,7 +129,7 @@ namespace Burst_Analyzer.CurveFit
             {
                 if (compilerResults.Errors[i].ErrorNumber == "CS0103")
                 {
-                    Match m = Regex.Match(compilerResults.Errors[i].ErrorText, @"'\w{0,}'");
+                    Match m = Regex.Match(compilerResults.Errors[i].ErrorText, @"['`]\w{0,}'");
                     string pName = m.Value.Substring(1, m.Value.Length - 2);
 
                     //if param-name is not already in list and isnt't "x"
