@@ -16,7 +16,6 @@ using Microsoft.Win32;
 using System.ComponentModel;
 using Microsoft.Research.DynamicDataDisplay.Charts;
 using Microsoft.Research.DynamicDataDisplay;
-using Microsoft.Research.DynamicDataDisplay.PointMarkers;
 using System.Xml.Serialization;
 using System.Windows.Controls.Ribbon;
 using CalvaTo;

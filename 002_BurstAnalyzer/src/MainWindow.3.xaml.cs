@@ -13,9 +13,6 @@ using Burst_Analyzer.Project;
 using Microsoft.Research.DynamicDataDisplay;
 using Microsoft.Research.DynamicDataDisplay.Charts;
 using Microsoft.Research.DynamicDataDisplay.DataSources;
-using Microsoft.Research.DynamicDataDisplay.Maths;
-using Microsoft.Research.DynamicDataDisplay.PointMarkers;
-using Microsoft.Research.DynamicDataDisplay.Navigation;
 namespace Burst_Analyzer
 {
     public partial class WindowMain : System.Windows.Controls.Ribbon.RibbonWindow

@@ -10,10 +10,6 @@ using System.ComponentModel;
 using Microsoft.Research.DynamicDataDisplay;
 using Microsoft.Research.DynamicDataDisplay.Charts;
 using Microsoft.Research.DynamicDataDisplay.Charts.Axes;
-using Microsoft.Research.DynamicDataDisplay.Charts.Markers;
-using Microsoft.Research.DynamicDataDisplay.Common.Auxiliary;
-using Microsoft.Research.DynamicDataDisplay.Charts.NavigationCommands;
-using Microsoft.Research.DynamicDataDisplay.PointMarkers;
 
 using CalvaTo;
 
