@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Burst_Analyzer;
 
 namespace BurstAnalyzer.Tests
 {
@@ -74,6 +75,15 @@ namespace BurstAnalyzer.Tests
                 }
             }
             return setPath;
+        }
+
+        /// <summary>Writes the pair, indexes it and reads the index, as loading a file does.</summary>
+        public static ClassSpcFile Open(List<Photon> photons)
+        {
+            var file = new ClassSpcFile(Write(NewDir(), "data", photons), 16, Const.TimeTraceCountMax);
+            file.CreateIndexFiles();
+            file.ReadIndexFiles();
+            return file;
         }
 
         public static string NewDir()

@@ -25,7 +25,7 @@ namespace Burst_Analyzer.DataModel
 					bool success = item.TryGetValue(condition.PropertyName, out value);
 					if (success)
 					{
-						nullable = value as double?;
+						nullable = value as double? ?? value as int?;
 					}
 					if (nullable != null)
 					{
