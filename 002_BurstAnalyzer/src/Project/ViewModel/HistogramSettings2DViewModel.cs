@@ -290,7 +290,10 @@ namespace Burst_Analyzer.Project.ViewModel
 		private void HistogramSettings2DViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName == "DataSetIndex")
+			{
+				_dataList = _dataSets.ElementAt<FilteredDataSetViewModel>(_settings2d.DataSetIndex);
 				OnPropertyChanged("ColumnNames");
+			}
 
 			if (e.PropertyName != "Error")
 			{
