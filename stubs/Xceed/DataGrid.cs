@@ -69,9 +69,17 @@ namespace Xceed.Wpf.DataGrid
 
     public class DataGridCollectionView : ListCollectionView
     {
-        public DataGridCollectionView(IEnumerable source) : base(source as IList ?? source.Cast<object>().ToList())
+        public DataGridCollectionView(IEnumerable source) : base(Synchronized(source as IList ?? source.Cast<object>().ToList()))
         {
             ItemProperties = new ObservableCollection<DataGridItemProperty>();
+        }
+
+        // The source may change on a worker thread ("Refresh all"); registered before the view is made,
+        // the view takes those changes on its own thread.
+        static IList Synchronized(IList source)
+        {
+            BindingOperations.EnableCollectionSynchronization(source, new object());
+            return source;
         }
 
         public new ObservableCollection<DataGridItemProperty> ItemProperties { get; private set; }
