@@ -36,6 +36,17 @@ namespace BurstAnalyzer.Tests
             func.SetFunction(def.Name, def.FunctionString, new[] { "I1", "I2" });
             Assert.False(func.HasError, func.ErrorTxt);
             Assert.Equal(0.75, func.CalcUserFunc(new object[] { 1.0, 3.0 }), 12);
+
+            // A range read back in declaration order, minimum first, keeps both values.
+            var range = new AuxiliaryFunctionDef { YminValue = 2, YmaxValue = 5 };
+            Assert.Equal(2, range.YminValue);
+            Assert.Equal(5, range.YmaxValue);
+        }
+
+        [Fact]
+        public void FormulaKeyWordsMapToTheirMathMembers()
+        {
+            Assert.Equal("Math.Acos(x)*Math.Exp(-x/Math.PI)+Math.Cosh(x)", UserFuncApi.IdentifyKeyWords("acos(x)*exp(-x/PI)+cosh(x)"));
         }
 
         [Fact]
@@ -56,6 +67,12 @@ namespace BurstAnalyzer.Tests
             func.SetFunction("f", "x*a", new[] { "a" });
             func.AutoGenerateParamList();
             Assert.Equal(new[] { "a" }, func.GetParamNames);
+
+            // A formula from a function library is compiled as source: only numbers, names, operators and Math members.
+            func.SetFunction("f", "a*Math.Exp(-1.5e-1*x)", new[] { "x", "a" });
+            Assert.False(func.HasError, func.ErrorTxt);
+            func.SetFunction("f", "Convert.ToDouble(a)", new[] { "a" });
+            Assert.True(func.HasError);
         }
     }
 }

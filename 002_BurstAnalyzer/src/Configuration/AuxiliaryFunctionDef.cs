@@ -70,8 +70,11 @@ namespace Burst_Analyzer.Configuration
             {
                 if (yminValue != value)
                 {
-                    if (value >= ymaxValue)
-                        value = ymaxValue;
+                    if (value > ymaxValue)
+                    {
+                        ymaxValue = value;
+                        OnPropertyChanged("YmaxValue");
+                    }
 
                     yminValue = value;
                     OnPropertyChanged("YminValue");

@@ -94,9 +94,16 @@ namespace Burst_Analyzer.CurveFit
 
         private void CompileUserFunc()
         {
+            CodeDomProvider cp = CodeDomProvider.CreateProvider("C#");
+            if (!IsPlainFormula(cp))
+            {
+                compilerResults = new CompilerResults(null);
+                hasError = true;
+                errorTxt = "Error: only numbers, names, operators and Math members are allowed.";
+                return;
+            }
             string src = PrepaireUserFunc();
 
-            CodeDomProvider cp = CodeDomProvider.CreateProvider("C#");
             CompilerParameters cpr = new System.CodeDom.Compiler.CompilerParameters();
             cpr.GenerateInMemory = true;
             cpr.GenerateExecutable = false;
@@ -117,6 +124,18 @@ namespace Burst_Analyzer.CurveFit
                            " at Pos " + (compilerResults.Errors[0].Column - cErrorOfsCol).ToString() + ": " +
                            compilerResults.Errors[0].ErrorText;
             }
+        }
+
+        /// <summary>
+        /// The formula is compiled as source, so it may hold only numbers, names, operators and Math members.
+        /// </summary>
+        private bool IsPlainFormula(CodeDomProvider cp)
+        {
+            foreach (string p in paramNames)
+                if (!cp.IsValidIdentifier(p)) return false;
+            foreach (Match m in Regex.Matches(functionString ?? string.Empty, @"(\d*\.\d+|\d+)([eE][+-]?\d+)?|(Math\.)?([A-Za-z_]\w*)|[\s+\-*/%()<>=!?:,&|^~]|(.)"))
+                if (m.Groups[5].Success || (m.Groups[4].Success && !cp.IsValidIdentifier(m.Groups[4].Value))) return false;
+            return true;
         }
 
         /// <summary>

@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Windows;
 
 using Microsoft.CSharp;
@@ -19,7 +20,7 @@ namespace Burst_Analyzer.CurveFit
         
             foreach(string x in KeyWords.Keys)
             {
-                sfunc.Replace(x,KeyWords[x]);
+                sfunc = Regex.Replace(sfunc, @"(?<![\w.])" + x + @"(?!\w)", KeyWords[x]);
             }
             return sfunc;
         }
