@@ -601,15 +601,18 @@ namespace Burst_Analyzer
                         MTOV_ticks = 4096;
                         if ((SpcDataItemRaw[3] & 4) > 0)
                         {
+                            fs.Close();
                             throw new FileFormatException("The file contains diagnostic data and can not be loaded.");
                         }
                         if ((SpcDataItemRaw[3] & 2) > 0)
                         {
+                            fs.Close();
                             throw new FileFormatException("The data file contains markers which is not yet supported.");
                         }
                     }
                     if (SpcDataItemRaw == null)
                     {
+                        fs.Close();
                         throw new FileFormatException("The measurement mode " + measMode + " of the card type " + modulText + " is not supported.");
                     }
                     break;
@@ -629,6 +632,7 @@ namespace Burst_Analyzer
                         macroTimeBase_us = (((int)SpcDataItemRaw[2] << 16) + ((int)SpcDataItemRaw[1] << 8) + ((int)SpcDataItemRaw[0])) / 1E9;
                         if ((SpcDataItemRaw[3] & 4) > 0)
                         {
+                            fs.Close();
                             throw new FileFormatException("The Raw-Bit is set. The file contains test data only and can not be loaded.");
                         }
                         MTOV_ticks = (int)System.Math.Pow(2.0, 24);
@@ -643,6 +647,7 @@ namespace Burst_Analyzer
 
                     if (SpcDataItemRaw == null)
                     {
+                        fs.Close();
                         throw new FileFormatException("The measurement mode " + measMode + " of the card type " + modulText + " is not supported.");
                     }
                     break;
@@ -669,12 +674,14 @@ namespace Burst_Analyzer
 
                         if (SpcDataItemRaw == null)
                         {
+                            fs.Close();
                             throw new FileFormatException("The ADC-Resolution " + sysParams.AdcResol + " of the card type " + modulText + " is not supported.");
                         }
                     }
 
                     if (SpcDataItemRaw == null)
                     {
+                        fs.Close();
                         throw new FileFormatException("The measurement mode " + measMode + " of the card type " + modulText + " is not supported.");
                     }
                     break;
@@ -1120,6 +1127,7 @@ namespace Burst_Analyzer
                     lineStr += Convert.ToChar(buffer[0]);
                 }
             }
+            if (lineStr != string.Empty) lineArr[iStr] = lineStr; //line feed only
             if (intReturn == 1)
             {
                 aDataItem.RouterChannel = Convert.ToInt32(lineArr[0]);
@@ -1164,6 +1172,7 @@ namespace Burst_Analyzer
             bool readsorted=true;
 
             Photon aPhoton = new Photon();
+            if (Photons.Length == 0) return false;
 
             do
             {
@@ -1380,9 +1389,18 @@ namespace Burst_Analyzer
                     SpcFileReadPhotons(iModule, Photons, ref actSpcIdxItem.fileNr, ref actSpcIdxItem.filePos, ref actSpcIdxItem.mtovCounter, ref gaps, out minX, out actSpcIdxItem.absTimeMTTicks, out actPhotons);
                     
                     //calculate Histogramms
-                    for (int i = 0; i < actPhotons; i++)
+                    try
                     {
-                        listIdxFileSpcRout[Photons[i].RouterChannel].MicroTimeHist[Photons[i].MicroTime_ticks] += 1;
+                        for (int i = 0; i < actPhotons; i++)
+                        {
+                            listIdxFileSpcRout[Photons[i].RouterChannel].MicroTimeHist[Photons[i].MicroTime_ticks] += 1;
+                        }
+                    }
+                    catch
+                    {
+                        bwIndex.Close();
+                        File.Delete(filenameIdx);
+                        throw;
                     }
                     //write new timestamp to index file
                     bwIndex.Write(actSpcIdxItem.absTimeMTTicks);
@@ -1644,8 +1662,8 @@ namespace Burst_Analyzer
                     photonStream.MaxValue = 0;
 
                     SpcFileReadPhotons(iFileIdx, photonStream.Photons, ref spcIndexItem.fileNr, ref spcIndexItem.filePos, ref spcIndexItem.mtovCounter, ref gaps, out photonStream.MinValue, out photonStream.MaxValue, out photonStream.Count);
-                    listPhotons[iFileIdx] = photonStream;
                 }
+                listPhotons[iFileIdx] = photonStream;
             }
              int i_temp;
              int photonCount;
@@ -1660,7 +1678,8 @@ namespace Burst_Analyzer
                 List<Photon> unsortedPhotonArr = new List<Photon>(photonCount);
                 for(i_temp=0; i_temp<indexFiles.Count; i_temp++)
                 {
-                    unsortedPhotonArr.AddRange(listPhotons[i_temp].Photons);
+                    if (listPhotons[i_temp].Count > 0)
+                        unsortedPhotonArr.AddRange(listPhotons[i_temp].Photons.Take(listPhotons[i_temp].Count));
                 }
                 unsortedPhotonArr.Sort(ComparePhoton);
                 photonHandling.SetPhotonArr(unsortedPhotonArr.ToArray(), startTime_ms,stopTime_ms);
