@@ -19,7 +19,8 @@ namespace Burst_Analyzer
                 result.Add(points[i]);
                 result.Add(new Point(points[i + 1].X, points[i].Y));
             }
-
+            if (count > 0)
+                result.Add(points[count - 1]);
 
             return result;
         }

@@ -27,7 +27,7 @@ namespace Burst_Analyzer.Converter
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double dbl;
-            if (double.TryParse(((string)value).Replace(",","."), System.Globalization.NumberStyles.Float, culture, out dbl))
+            if (double.TryParse(((string)value).Replace(",",".").Replace(".", culture.NumberFormat.NumberDecimalSeparator), System.Globalization.NumberStyles.Float, culture, out dbl))
                 return dbl;
             return 0;
 

@@ -27,7 +27,7 @@ namespace Burst_Analyzer.DataModel
             get { return timeBin_us * 0.001; }
             set
             {
-                timeBin_us = (int)System.Math.Truncate(value * 1000);
+                timeBin_us = (int)System.Math.Round(value * 1000);
                 OnPropertyChanged("TimeBin_us");
                 OnPropertyChanged("TimeBin_ms");
             }

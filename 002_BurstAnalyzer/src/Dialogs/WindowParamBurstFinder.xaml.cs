@@ -17,6 +17,7 @@ namespace Burst_Analyzer.Dialogs
         #region Constructors
         public WindowParamBurstFinder()
         {
+            configParamBursts = new ConfigBursts();
             Init();
         }
 

@@ -65,6 +65,9 @@ namespace Burst_Analyzer.Utilities {
           while (k >= 0 && j * photonHandling.TimeBin_ms <= paramBurst.DarkWidth) {
             dataValues = dataFile.GetTimetraceBin(photonHandling, k, -1, ref this.startTime_ms, ref this.stopTime_ms,
               paramTimeTraces, paramNoiseCorrection);
+            for (int n = 0; n < dataValues.Length; n++) {
+              dataValues[n] /= photonHandling.TimeBin_ms;
+            } // for
             result = CheckMultiLevel(true, dataValues, paramBurst.FlankLevel, false, true);
             if (!result) {
               bin_start = k;
@@ -100,7 +103,7 @@ namespace Burst_Analyzer.Utilities {
               dataValues2[i] = 0.0;
             } // for
             k = bin_start;
-            while (k <= bin_stop) {
+            while (k < bin_stop) {
               dataValues = dataFile.GetTimetraceBin(photonHandling, k, 1, ref this.startTime_ms, ref this.stopTime_ms,
                 paramTimeTraces, paramNoiseCorrection);
               for (i = 0; i < photonHandling.TimeTracesCount; i++) {
@@ -134,7 +137,7 @@ namespace Burst_Analyzer.Utilities {
                 numberPeak[i] = 0;
               } // for
               k = bin_start;
-              while (k <= bin_stop) {
+              while (k < bin_stop) {
                 dataValues = dataFile.GetTimetraceBin(photonHandling, k, 1, ref this.startTime_ms, ref this.stopTime_ms,
                   paramTimeTraces, paramNoiseCorrection);
                 for (i = 0; i < dataValues.Length; i++) {

@@ -21,7 +21,7 @@ namespace Burst_Analyzer.Project.View
         /// never paints it.
         /// </summary>
         public static readonly DependencyProperty BackgroundImageProperty = DependencyProperty.Register(
-            "BackgroundImage", typeof(WriteableBitmap), typeof(Histogram2DView),
+            "BackgroundImage", typeof(BitmapSource), typeof(Histogram2DView),
             new UIPropertyMetadata(new WriteableBitmap(1, 1, 1d, 1d, PixelFormats.Gray8, null), OnPlotPropertyChanged));
 
         public static readonly DependencyProperty XAxisRangeProperty = DependencyProperty.Register(
