@@ -391,7 +391,7 @@ namespace Burst_Analyzer
                             }
                         }
 
-                        if (parentProject == null) { return; }
+                        if (parentProject == null) { cursorHandling.CursorMode = CursorHandling.CursorModes.Standard; return; }
 
 
                         project.AddStep(xPos, width, parentProject);

@@ -371,6 +371,8 @@ namespace Burst_Analyzer
             p2 = p.ScreenToData(chartPlotterOverview.Viewport.Transform);
             mouseTime_ms = p2.X;
 
+            Mouse.RemoveMouseUpHandler(this, chartPlotterOverview_MouseLeftButtonUp);
+            Mouse.RemoveMouseMoveHandler(this, chartPlotterOverview_MouseMove);
             Mouse.AddMouseUpHandler(this, chartPlotterOverview_MouseLeftButtonUp);
             Mouse.AddMouseMoveHandler(this, chartPlotterOverview_MouseMove);
         }

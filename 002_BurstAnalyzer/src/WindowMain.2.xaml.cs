@@ -746,7 +746,7 @@ namespace Burst_Analyzer
                 {
                     stdY[0] += arrayWeight[cacheIdx] * (arrayYval[cacheIdx] - meanY[0]) * (arrayYval[cacheIdx] - meanY[0]);
                 }
-                stdY[0] = Math.Sqrt(stdY[0] / (sumWeight - 1));
+                stdY[0] = sumWeight > 1 ? Math.Sqrt(stdY[0] / (sumWeight - 1)) : 0;
             }
         }
 
@@ -804,23 +804,23 @@ namespace Burst_Analyzer
         {
             long startTime_ticks, stopTime_ticks;
 
-            // Calculate mean photon count per millisecond within the cached range
-            var mean_pcs = photonHandling.Count /
-                           ((photonHandling.CacheStop_ms - photonHandling.CacheStart_ms + 1)
-                           );
-
             // Check if all data is within photonHandlingCache range or needs updating
             if (start_ms < photonHandling.CacheStart_ms | start_ms + width_ms > photonHandling.CacheStop_ms)
             {
                 spcDataFile.UpdatePhotonArr(photonHandling, start_ms, start_ms + width_ms);
             }
 
+            // Calculate mean photon count per millisecond within the cached range
+            var mean_pcs = photonHandling.Count /
+                           ((photonHandling.CacheStop_ms - photonHandling.CacheStart_ms + 1)
+                           );
+
             // Init structure to fill with new FCS-curve data
             var fcsCurve = new ClassFCS(project.Config.ParamFcs.PointsPerCascade,
                                         project.Config.ParamFcs.TauMinData_ms, project.Config.ParamFcs.TauMaxData_ms,
                                         spcDataFile.MacroTimeBase_us, mean_pcs);
 
-            fcsCurve.CurveType = "Auto Correlation Function";
+            fcsCurve.CurveType = traceNo1 == traceNo2 ? "Auto Correlation Function" : "Cross Correlation Function";
             fcsCurve.ProjectName = System.IO.Path.GetFileName(project.Filename);
             fcsCurve.DataFileName = System.IO.Path.GetFileName(_currentFile.FileName);
             fcsCurve.TimeTrace1_No = traceNo1 + 1;

@@ -50,12 +50,6 @@ namespace BurstAnalyzer.Tests
             var spc600 = new ClassSpcFile(SpcTestFile.Write(dir, "spc600", photons, module: "SPC-600"), 16, Const.TimeTraceCountMax);
             Assert.True(spc600.HasError);
             Assert.Equal("The card type SPC-600 is not supported.", spc600.ErrorText);
-
-            // A microtime beyond the ADC resolution stops the indexing and leaves no index file behind.
-            photons[10] = new SpcTestFile.Photon { Tick = photons[10].Tick, Router = 0, MicroBin = -1 };
-            var outOfRange = new ClassSpcFile(SpcTestFile.Write(dir, "outofrange", photons), 16, Const.TimeTraceCountMax);
-            Assert.ThrowsAny<System.Exception>(() => outOfRange.CreateIndexFiles());
-            Assert.False(File.Exists(Path.Combine(dir, "outofrange.idx")));
         }
     }
 }

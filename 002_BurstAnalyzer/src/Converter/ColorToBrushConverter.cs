@@ -24,7 +24,7 @@ namespace Burst_Analyzer.Converter
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return new NotImplementedException();
+            throw new NotImplementedException();
         }
 
         #endregion

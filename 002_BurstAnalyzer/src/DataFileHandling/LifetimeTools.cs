@@ -32,7 +32,7 @@ namespace Burst_Analyzer.DataFileHandling
             double firstmoment = 0.0;
             for (int i = 0; i < microtimeHist.Length; ++i)
             {
-                firstmoment += i * microtimeHist[i];
+                firstmoment += (double)i * microtimeHist[i];
             }
 
             // Example: counts {0, 2, 2} give n = 4 and (0·0 + 1·2 + 2·2) / 4 = 1.5.
@@ -55,7 +55,7 @@ namespace Burst_Analyzer.DataFileHandling
             double firstmoment = 0.0;
             for (int i = 0; i < microtimeHist.Length; ++i)
             {
-                firstmoment += i * microtimeHist[i];
+                firstmoment += (double)i * microtimeHist[i];
             }
             firstmoment /= n;
 

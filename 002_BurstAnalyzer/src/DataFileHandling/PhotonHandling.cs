@@ -258,10 +258,10 @@ namespace Burst_Analyzer.DataFileHandling
                 // if current TimeTrace is different from the previous TimeTrace (also if is disabled), stack this photon in the appropriate TimeTrace
                 for (int j = 0; j < traceList.Count; j++)
                 {
-                    // An entry is handled only when its trace number differs from timeTraceNoLast.
-                    // timeTraceNoLast is then given the previous timeTraceNoCurr, which is -1 if
-                    // the earlier entry failed its microtime filter.
-                    if (timeTraceNoLast != traceList[j].TraceNo)
+                    // An entry is handled only when its trace number differs from timeTraceNoCurr,
+                    // the trace the previous entry counted this photon in (-1 if it failed its
+                    // microtime filter).
+                    if (timeTraceNoCurr != traceList[j].TraceNo)
                     {
                         // switching to current router                        
                         timeTraceNoLast = timeTraceNoCurr;

@@ -119,6 +119,7 @@ namespace Burst_Analyzer.FCS
         private int binsPerCasc;
         private int newbin1;
         private int newbin2;
+        private bool isCcf;
         private double timeBase_us;
         private double timeBase_ms
         {
@@ -251,6 +252,7 @@ namespace Burst_Analyzer.FCS
 
         public void AddNextPhotonCh1(long tnew)
         {
+            isCcf = true;
             N1++;
             tmax1 = tnew;
             if (tmin1 == 0) { tmin1 = tnew; }
@@ -280,6 +282,7 @@ namespace Burst_Analyzer.FCS
         }
         public void AddNextPhotonCh2(long tnew)
         {
+            isCcf = true;
             N2++;
             tmax2 = tnew;
             if (tmin2 == 0) { tmin2 = tnew; }
@@ -547,7 +550,8 @@ namespace Burst_Analyzer.FCS
 
         public void StopCalcDuration()
         {
-            UpdateBinTreeAcf(newbin1);
+            if (isCcf) UpdateBinTreeCcf(newbin1, newbin2);
+            else UpdateBinTreeAcf(newbin1);
             CpuTime = DateTime.Now - CreationTimeStamp;
         }
         

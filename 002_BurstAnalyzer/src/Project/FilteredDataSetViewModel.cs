@@ -318,6 +318,7 @@ namespace Burst_Analyzer.Project
 			foreach (ProjectTreeItemViewModel projectItem in source)
 			{
 				AddItemHelper(projectItem, groupInfo);
+				projectItem.PropertyChanged += treeItem_PropertyChanged;
                 if (projectItem is ProjectFileViewModel)  
                     groupInfo = GetGroupInfo(projectItem as ProjectFileViewModel);
 				if (projectItem.Items != null)

@@ -25,6 +25,9 @@ namespace Burst_Analyzer.Project
     {
         public const int CurrentVersion = Const.ProjectFileVersion;
 
+        // One serializer for save and load: each one made with extra types builds an assembly that is never unloaded.
+        private static XmlSerializer _serializer;
+
         public static class FileVersionCodes
         {
             public const int OriginalFileVersion = 1;
@@ -200,7 +203,7 @@ namespace Burst_Analyzer.Project
             List<Type> childTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(HistogramData).IsAssignableFrom(t)).ToList();
             domTypes.AddRange(childTypes);
 
-            XmlSerializer serializer = new XmlSerializer(typeof(ProjectTree), domTypes.ToArray());
+            XmlSerializer serializer = _serializer ?? (_serializer = new XmlSerializer(typeof(ProjectTree), domTypes.ToArray()));
             using (TextWriter writer = new StreamWriter(filename))
             {
                 serializer.Serialize(writer, this);
@@ -222,7 +225,7 @@ namespace Burst_Analyzer.Project
             List<Type> childTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(HistogramData).IsAssignableFrom(t)).ToList();
             domTypes.AddRange(childTypes);
 
-            XmlSerializer serializer = new XmlSerializer(typeof(ProjectTree), domTypes.ToArray());
+            XmlSerializer serializer = _serializer ?? (_serializer = new XmlSerializer(typeof(ProjectTree), domTypes.ToArray()));
 
             ProjectTree newProject = null;
 

@@ -489,10 +489,11 @@ namespace Burst_Analyzer.Project
                 if (value != _projectFile.FileName)
                 {
                     _projectFile.FileName = value;
-                    // Raises Name as well as DisplayName so bindings to either are refreshed. Name
-                    // itself is read from the wrapped tree item.
+                    // Raises Name, DisplayName and ToolTip so bindings to any of them are refreshed.
+                    // Name itself is read from the wrapped tree item.
                     OnPropertyChanged("Name");
                     OnPropertyChanged("DisplayName");
+                    OnPropertyChanged("ToolTip");
                 }
             }
         }

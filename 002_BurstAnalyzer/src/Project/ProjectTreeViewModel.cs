@@ -282,6 +282,7 @@ namespace Burst_Analyzer.Project
                     "Burst Analyzer",
                     Path.GetDirectoryName(filename), Path.GetFileName(filename),
                     version, ProjectTree.CurrentVersion);
+                this.Filename = oldFilename;
                 throw new FileFormatException(msg);
             }
             if (version > ProjectTree.CurrentVersion)
@@ -291,6 +292,7 @@ namespace Burst_Analyzer.Project
                     "Burst Analyzer",
                     Path.GetDirectoryName(filename), Path.GetFileName(filename),
                     version, ProjectTree.CurrentVersion);
+                this.Filename = oldFilename;
                 throw new FileFormatException(msg);
             }
 
@@ -437,7 +439,7 @@ namespace Burst_Analyzer.Project
 
             foreach (ProjectTreeItemViewModel itemVM in items)
             {
-                if (SelectedItem.Equals(itemVM))
+                if (itemVM.Equals(SelectedItem))
                 {
                     SelectedItem = SelectedItem.Parent;
                     break;

@@ -53,6 +53,7 @@ namespace Burst_Analyzer.Project.Controls
 					if (e.OldValue != null)
 					{
 						tabControl.Items.Remove(tabControl.NewTabItem);
+						tabControl.NewTabItem = null;
 					}
 					if (e.NewValue != null)
 					{
@@ -114,6 +115,10 @@ namespace Burst_Analyzer.Project.Controls
 
                     }
 
+                    break;
+                case NotifyCollectionChangedAction.Replace:
+                    RemoveTabItem(e.OldItems[0]);
+                    Items.Insert(e.NewStartingIndex, CreateTabItem(e.NewItems[0]));
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     foreach (object view in e.OldItems)

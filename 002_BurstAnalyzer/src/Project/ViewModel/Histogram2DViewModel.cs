@@ -256,6 +256,8 @@ namespace Burst_Analyzer.Project.ViewModel
                             this.OnPropertyChanged("YAxisRange");
                             this.OnPropertyChanged("XPropertyName");
                             this.OnPropertyChanged("YPropertyName");
+                            this.OnPropertyChanged("XAxisLabel");
+                            this.OnPropertyChanged("YAxisLabel");
                             this.OnPropertyChanged("VisibleRect");
                         },
                         x => { if (!string.IsNullOrEmpty(this.Settings.Error)) return false; return true; });
@@ -315,7 +317,7 @@ namespace Burst_Analyzer.Project.ViewModel
             var maxValue = (double)this._data.Max();
 
             if (maxValue == 0)
-                return;
+                maxValue = 1;
 
             var pix = new byte[this._data.Length];
 

@@ -143,6 +143,9 @@ namespace Burst_Analyzer.Project.ViewModel
             
             _projectVM = projectVM;
             _projectVM.FilteredDataSets.CollectionChanged += FilteredDataSets_CollectionChanged;
+            _newHistogramDialogViewModel.DataSets = _projectVM.FilteredDataSets;
+            _histogram1DSettingsViewModel = null;
+            _histogram2DSettingsViewModel = null;
             _histogramCollection = _projectVM.HistogramDataSets;
 
             if (_workspaces != null)
@@ -344,7 +347,6 @@ namespace Burst_Analyzer.Project.ViewModel
 
             if (histoViewModel != null)
             {
-                histoViewModel.RequestClose += this.OnWorkspaceRequestClose;
                 Workspaces.Add(histoViewModel);
                 OnPropertyChanged("Workspaces");
             }

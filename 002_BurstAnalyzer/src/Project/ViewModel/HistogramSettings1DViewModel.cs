@@ -139,7 +139,7 @@ namespace Burst_Analyzer.Project.ViewModel
                     }
                 }, q =>
                 {
-                    if(XPropertyName != null)
+                    if(!string.IsNullOrEmpty(XPropertyName))
                         return true;
                     return false;
                 });
@@ -231,7 +231,9 @@ namespace Burst_Analyzer.Project.ViewModel
                 case "DataSetIndex":
                     if (DataSetIndex >= 0)
                     {
+                        _dataList.PropColumns.CollectionChanged -= PropColumns_CollectionChanged;
                         _dataList = _dataSets.ElementAt(DataSetIndex);
+                        _dataList.PropColumns.CollectionChanged += PropColumns_CollectionChanged;
                         OnPropertyChanged("ColumnNames");
                     }
                     break;
@@ -240,7 +242,7 @@ namespace Burst_Analyzer.Project.ViewModel
 
         public override string Error
         {
-            get { return this[null] + base[null]; }
+            get { return this[null]; }
         }
 
         public override string this[string columnName]
@@ -270,7 +272,7 @@ namespace Burst_Analyzer.Project.ViewModel
                 {
                     if (YMax < 1 && YMax != null)
                     {
-                        errorMessages.Append("please select a positive integer" );
+                        errorMessages.Append("please select a positive integer" + newLine);
                     }
                 }
                 
@@ -283,7 +285,7 @@ namespace Burst_Analyzer.Project.ViewModel
                 errorMessages.Append(base[columnName]);
                 if (errorMessages.Length != 0)
                 {
-                    return errorMessages.Remove(errorMessages.Length - 1, 1).ToString();
+                    return errorMessages.ToString().TrimEnd();
                 }
                 return null;
             }

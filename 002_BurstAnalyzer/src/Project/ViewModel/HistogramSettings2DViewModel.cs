@@ -179,7 +179,7 @@ namespace Burst_Analyzer.Project.ViewModel
 				                        },
 				                        q =>
 				                        {
-				                        	if (YPropertyName != null)
+				                        	if (!string.IsNullOrEmpty(YPropertyName))
 				                        		return true;
 				                        	return false;
 				                        }
@@ -210,7 +210,7 @@ namespace Burst_Analyzer.Project.ViewModel
 				                        },
 				                        q =>
 				                        {
-				                        	if (XPropertyName != null)
+				                        	if (!string.IsNullOrEmpty(XPropertyName))
 				                        		return true;
 				                        	return false;
 				                        });
@@ -291,7 +291,9 @@ namespace Burst_Analyzer.Project.ViewModel
 		{
 			if (e.PropertyName == "DataSetIndex")
 			{
+				_dataList.PropColumns.CollectionChanged -= PropColumns_CollectionChanged;
 				_dataList = _dataSets.ElementAt<FilteredDataSetViewModel>(_settings2d.DataSetIndex);
+				_dataList.PropColumns.CollectionChanged += PropColumns_CollectionChanged;
 				OnPropertyChanged("ColumnNames");
 			}
 
@@ -332,7 +334,7 @@ namespace Burst_Analyzer.Project.ViewModel
 		{
 			get
 			{
-				string error = this[null] + base[null];
+				string error = this[null];
 
 				return error;
 			}
@@ -405,8 +407,7 @@ namespace Burst_Analyzer.Project.ViewModel
 				// Remove the last newline
 				if (result.Length != 0)
 				{
-					result = result.Remove(result.Length - 1, 1);
-					return result.ToString();
+					return result.ToString().TrimEnd();
 				}
 				else
 					return null;

@@ -134,7 +134,7 @@ namespace Burst_Analyzer.Project.ViewModel
 
                 if (errorMessages.Length != 0)
                 {
-                    return errorMessages.Remove(errorMessages.Length - 1, 1).ToString();
+                    return errorMessages.ToString().TrimEnd();
                 }
                 return null;
             }

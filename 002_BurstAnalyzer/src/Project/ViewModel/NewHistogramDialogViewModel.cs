@@ -81,13 +81,17 @@ namespace Burst_Analyzer.Project.ViewModel
           case HistogramType.Hist1D:
             if (_settingsVM == null || !(_settingsVM is HistogramSettings1DViewModel))
             {
+              int index = _settingsVM == null ? _dataSetIndex : _settingsVM.DataSetIndex;
               _settingsVM = new HistogramSettings1DViewModel(DataSets);
+              _settingsVM.DataSetIndex = index;
             }
             break;
           case HistogramType.Hist2D:
             if (_settingsVM == null || !(_settingsVM is HistogramSettings2DViewModel))
             {
+              int index = _settingsVM == null ? _dataSetIndex : _settingsVM.DataSetIndex;
               _settingsVM = new HistogramSettings2DViewModel(DataSets);
+              _settingsVM.DataSetIndex = index;
             }
             break;
         }
