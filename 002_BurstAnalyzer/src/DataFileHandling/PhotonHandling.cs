@@ -242,7 +242,6 @@ namespace Burst_Analyzer.DataFileHandling
             for (int i = 0; i < photonArr.Length; i++)
             {
                 int timeTraceNoCurr = -1;
-                int timeTraceNoLast = -1;
 
                 //Get trace index list for current router channel
                 traceList = completeRouterList.Items[photonArr[i].RouterChannel];
@@ -264,7 +263,6 @@ namespace Burst_Analyzer.DataFileHandling
                     if (timeTraceNoCurr != traceList[j].TraceNo)
                     {
                         // switching to current router                        
-                        timeTraceNoLast = timeTraceNoCurr;
                         timeTraceNoCurr = traceList[j].TraceNo;
 
 
