@@ -8,16 +8,16 @@ namespace Burst_Analyzer.Project.ViewModel
 	public class FilterItemViewModel : ViewModelBase
 	{
 	    RelayCommand _requestDeleteCommand;
-	    public FilterCondition _filterCondition { get; private set; }
+	    public FilterCondition FilterCondition { get; private set; }
 	    public FilterItemViewModel(FilterCondition filterCondition)
 		{
 			if (filterCondition == null)
 				throw new ArgumentNullException("FilterCondition");
-			_filterCondition = filterCondition;
+			FilterCondition = filterCondition;
 		}
 	    public FilterItemViewModel()
 		{
-			_filterCondition = new FilterCondition();
+			FilterCondition = new FilterCondition();
 		}
 
         #region Properties
@@ -26,13 +26,13 @@ namespace Burst_Analyzer.Project.ViewModel
 	    {
 	        get
 	        {
-	            return _filterCondition.ThresholdMin;
+	            return FilterCondition.ThresholdMin;
 	        }
 	        set
 	        {
-	            if (_filterCondition.ThresholdMin != value)
+	            if (FilterCondition.ThresholdMin != value)
 	            {
-	                _filterCondition.ThresholdMin = value;
+	                FilterCondition.ThresholdMin = value;
 	                OnPropertyChanged("ThresholdMin");
 	            }
 	        }
@@ -41,13 +41,13 @@ namespace Burst_Analyzer.Project.ViewModel
         {
             get
             {
-                return _filterCondition.ThresholdMax;
+                return FilterCondition.ThresholdMax;
             }
             set
             {
-                if (_filterCondition.ThresholdMax != value)
+                if (FilterCondition.ThresholdMax != value)
                 {
-                    _filterCondition.ThresholdMax = value;
+                    FilterCondition.ThresholdMax = value;
                     OnPropertyChanged("ThresholdMax");
                 }
             }
@@ -56,13 +56,13 @@ namespace Burst_Analyzer.Project.ViewModel
         {
             get
             {
-                return _filterCondition.PropertyName;
+                return FilterCondition.PropertyName;
             }
             set
             {
-                if (_filterCondition.PropertyName != value)
+                if (FilterCondition.PropertyName != value)
                 {
-                    _filterCondition.PropertyName = value;
+                    FilterCondition.PropertyName = value;
                     OnPropertyChanged("ParamId");
                 }
             }
@@ -71,13 +71,13 @@ namespace Burst_Analyzer.Project.ViewModel
 		{
 			get
 			{
-				return _filterCondition.Enabled;
+				return FilterCondition.Enabled;
 			}
 			set
 			{
-				if (_filterCondition.Enabled != value)
+				if (FilterCondition.Enabled != value)
 				{
-					_filterCondition.Enabled = value;
+					FilterCondition.Enabled = value;
 					OnPropertyChanged("IsEnabled");
 				}
 			}

@@ -69,7 +69,7 @@ namespace Burst_Analyzer.Project.ViewModel
 		{
 			FilterItemViewModel filterItem = sender as FilterItemViewModel;
             filterItem.RequestDelete -= OnDeleteFilterItem;
-			_filter.Remove(filterItem._filterCondition);
+			_filter.Remove(filterItem.FilterCondition);
 			Items.Remove(filterItem);
 		}
 
