@@ -291,11 +291,11 @@ namespace Burst_Analyzer.Project.ViewModel
                 {
                     var point = new Point(((IConvertible)properties[this._histogramData2D.XPropertyName]).ToDouble(null), ((IConvertible)properties[this._histogramData2D.YPropertyName]).ToDouble(null));
 
-                    double x = (double)(((point.X - (double?)this._histogramData2D.XAxisRange.Low) + dx / 2) * this._histogramData2D.NoOfBinsX /
-                            ((double?)this._histogramData2D.XAxisRange.High - (double?)this._histogramData2D.XAxisRange.Low + dx));
+                    double x = (double)(((point.X - this._histogramData2D.XAxisRange.Low) + dx / 2) * this._histogramData2D.NoOfBinsX /
+                            (this._histogramData2D.XAxisRange.High - this._histogramData2D.XAxisRange.Low + dx));
 
-                    double y = (double)(((point.Y - (double?)this._histogramData2D.YAxisRange.Low) + dy / 2) * this._histogramData2D.NoOfBinsY /
-                               ((double?)this._histogramData2D.YAxisRange.High - (double?)this._histogramData2D.YAxisRange.Low + dy));
+                    double y = (double)(((point.Y - this._histogramData2D.YAxisRange.Low) + dy / 2) * this._histogramData2D.NoOfBinsY /
+                               (this._histogramData2D.YAxisRange.High - this._histogramData2D.YAxisRange.Low + dy));
 
                     var xbin = (long)x;
                     var ybin = (long)y;
