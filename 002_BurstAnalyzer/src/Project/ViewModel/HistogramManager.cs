@@ -170,7 +170,7 @@ namespace Burst_Analyzer.Project.ViewModel
             ProjectDataViewModels.Add(_projectVM);
             foreach (FilteredDataSetViewModel fdsvm in _projectVM.FilteredDataSets)
             {
-                ProjectDataViewModels.Add(fdsvm); ;
+                ProjectDataViewModels.Add(fdsvm);
             }
         }
 
@@ -333,7 +333,7 @@ namespace Burst_Analyzer.Project.ViewModel
             {
                 HistogramData1D histogramData = (settingsViewModel.HistogramData.Clone() as HistogramData1D);
                 _histogramCollection.Add(histogramData);
-               histoViewModel = new Histogram1DViewModel(histogramData as HistogramData1D, _projectVM.FilteredDataSets, _histogramCollection);
+               histoViewModel = new Histogram1DViewModel(histogramData, _projectVM.FilteredDataSets, _histogramCollection);
                 (histoViewModel as Histogram1DViewModel).Calculate();
 
             }
@@ -342,7 +342,7 @@ namespace Burst_Analyzer.Project.ViewModel
                 HistogramData2D histogramData = (settingsViewModel.HistogramData.Clone() as HistogramData2D);
 
                 _histogramCollection.Add(histogramData);
-                histoViewModel = new Histogram2DViewModel(histogramData as HistogramData2D, _projectVM.FilteredDataSets, _histogramCollection);
+                histoViewModel = new Histogram2DViewModel(histogramData, _projectVM.FilteredDataSets, _histogramCollection);
             }
 
             if (histoViewModel != null)
