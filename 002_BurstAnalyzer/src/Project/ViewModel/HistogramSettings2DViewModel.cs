@@ -42,8 +42,7 @@ namespace Burst_Analyzer.Project.ViewModel
 			get { return _settings2d.XAxisRange.Low; }
 			set
 			{
-				double? val = _settings2d.XAxisRange.Low;
-				if (val != value)
+				if (_settings2d.XAxisRange.Low != value)
 				{
 					_settings2d.XAxisRange.Low = value;
 					OnPropertyChanged("XMin");
@@ -57,8 +56,7 @@ namespace Burst_Analyzer.Project.ViewModel
 			get { return _settings2d.XAxisRange.High; }
 			set
 			{
-				double? val = _settings2d.XAxisRange.High;
-				if (val != value)
+				if (_settings2d.XAxisRange.High != value)
 				{
 					_settings2d.XAxisRange.High = value;
 					OnPropertyChanged("XMax");
@@ -72,8 +70,7 @@ namespace Burst_Analyzer.Project.ViewModel
 			get { return _settings2d.YAxisRange.Low; }
 			set
 			{
-				double? val = _settings2d.YAxisRange.Low;
-				if (val != value)
+				if (_settings2d.YAxisRange.Low != value)
 				{
 					_settings2d.YAxisRange.Low = value;
 					OnPropertyChanged("YMin");
@@ -87,8 +84,7 @@ namespace Burst_Analyzer.Project.ViewModel
 			get { return _settings2d.YAxisRange.High; }
 			set
 			{
-				double? val = _settings2d.YAxisRange.High;
-				if (val != value)
+				if (_settings2d.YAxisRange.High != value)
 				{
 					_settings2d.YAxisRange.High = value;
 					OnPropertyChanged("YMax");
@@ -334,9 +330,7 @@ namespace Burst_Analyzer.Project.ViewModel
 		{
 			get
 			{
-				string error = this[null];
-
-				return error;
+				return this[null];
 			}
 		}
 
