@@ -274,11 +274,11 @@ namespace Burst_Analyzer.Project.ViewModel
                 {
                     _addDataSetCommand = new RelayCommand(p =>
                         {
-                           int itemno = Convert.ToInt32(p);
-                           if (itemno == 2)
-                               AddDataSet(2, "Burst");
-                           else if (itemno == 3)
-                               AddDataSet(3, "Step");
+                           int dataSetType = Convert.ToInt32(p);
+                           if (dataSetType == Const.DataSetType_BurstSet)
+                               AddDataSet(Const.DataSetType_BurstSet, "Burst");
+                           else if (dataSetType == Const.DataSetType_StepSet)
+                               AddDataSet(Const.DataSetType_StepSet, "Step");
 
                         }, p => true);
 

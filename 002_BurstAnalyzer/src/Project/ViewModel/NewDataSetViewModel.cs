@@ -15,11 +15,11 @@ namespace Burst_Analyzer.Project.ViewModel
         switch(this.SelectedIndex)
         {
           case 0:
-            return 2;
+            return Const.DataSetType_BurstSet;
           case 1: 
-            return 3;
+            return Const.DataSetType_StepSet;
           default:
-            return 2;
+            return Const.DataSetType_BurstSet;
             
         }
       }
