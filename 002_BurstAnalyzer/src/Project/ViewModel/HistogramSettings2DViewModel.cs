@@ -341,7 +341,7 @@ namespace Burst_Analyzer.Project.ViewModel
 		{
 			get
 			{
-				var en = Environment.NewLine;
+				var newLine = Environment.NewLine;
 				var result = new StringBuilder();
 
 				// Check that the Xmin value is < XMax and NOT null
@@ -349,7 +349,7 @@ namespace Burst_Analyzer.Project.ViewModel
 				{
 					if (XMin != null)
 						if (XMin > XMax && XMin != null && XMax != null)
-							result.Append("Please enter a value <= " + XMax.ToString() + en);
+							result.Append("Please enter a value <= " + XMax.ToString() + newLine);
 				}
 
 				// Check that the Xmax value is > XMin and NOT null
@@ -357,7 +357,7 @@ namespace Burst_Analyzer.Project.ViewModel
 				{
 					if (XMax != null)
 						if (XMax < XMin && XMax != null && XMin != null)
-							result.Append("Please enter a value >" + XMin.ToString() + en);
+							result.Append("Please enter a value >" + XMin.ToString() + newLine);
 				}
 
 				// Check that the Ymin value is < YMax and NOT null
@@ -365,35 +365,35 @@ namespace Burst_Analyzer.Project.ViewModel
 				{
 					if (YMin != null)
 						if (YMin > YMax && YMin != null && YMax != null)
-							result.Append("Please enter a value <= " + YMax.ToString() + en);
+							result.Append("Please enter a value <= " + YMax.ToString() + newLine);
 				}
 
 				// Check that the Ymax value is > YMin
 				if (string.IsNullOrEmpty(columnName) || columnName == "YMax")
 				{
 					if (YMax < YMin && YMax != null && YMin != null)
-						result.Append("please select a positive integer > Y_min" + en);
+						result.Append("please select a positive integer > Y_min" + newLine);
 				}
 
 				// Check that the Y property is not null
 				if (string.IsNullOrEmpty(columnName) || columnName == "YPropertyName")
 				{
 					if (string.IsNullOrEmpty(YPropertyName))
-						result.Append("please select y data" + en);
+						result.Append("please select y data" + newLine);
 				}
 
 				// Check that the bin number in X is within range
 				if (string.IsNullOrEmpty(columnName) || columnName == "NoOfBinsX")
 				{
 					if (NoOfBinsX < 1 || NoOfBinsX > 10000) //check value -> limit 10000
-						result.Append("Please enter a value between 2 and 10000" + en);
+						result.Append("Please enter a value between 2 and 10000" + newLine);
 				}
 
 				// Check that the bin number in Y is within range
 				if (string.IsNullOrEmpty(columnName) || columnName == "NoOfBinsY")
 				{
 					if (NoOfBinsY < 1 || NoOfBinsY > 10000) //check value -> limit 10000
-						result.Append("Please enter a value between 2 and 10000" + en);
+						result.Append("Please enter a value between 2 and 10000" + newLine);
 				}
 
 				result.Append(base[columnName]);
