@@ -389,7 +389,7 @@ namespace Burst_Analyzer
                 p = e.GetPosition(chartPlotterOverview.Viewport);
                 p2 = p.ScreenToData(chartPlotterOverview.Viewport.Transform);
                 MouseTMP = p2.X;
-                if (permResizeMode == AdornerResizeMode.None)
+                if (overviewResizeMode == AdornerResizeMode.None)
                 {
                     mouseTime_ms = (stopTime_ms + startTime_ms) / 2;
                     startTime_ms += MouseTMP - mouseTime_ms;
@@ -421,7 +421,7 @@ namespace Burst_Analyzer
 
                 if (MouseTMP != mouseTime_ms)
                 {
-                    switch (permResizeMode)
+                    switch (overviewResizeMode)
                     {
                         case AdornerResizeMode.Move:
                             startTime_ms += MouseTMP - mouseTime_ms;
@@ -462,23 +462,23 @@ namespace Burst_Analyzer
                 p2.X = stopTime_ms;
                 p_time2 = p2.DataToScreen(chartPlotterOverview.Viewport.Transform);
 
-                permResizeMode = AdornerResizeMode.None;
+                overviewResizeMode = AdornerResizeMode.None;
                 if (p.X >= p_time1.X & p.X <= p_time2.X)
                 {
-                    permResizeMode = AdornerResizeMode.Move;
+                    overviewResizeMode = AdornerResizeMode.Move;
                 }
 
                 if (p.X >= p_time1.X - 8 & p.X < p_time1.X)
                 {
-                    permResizeMode = AdornerResizeMode.ResizeLeft;
+                    overviewResizeMode = AdornerResizeMode.ResizeLeft;
                 }
 
                 if (p.X > p_time2.X & p.X <= p_time2.X + 8)
                 {
-                    permResizeMode = AdornerResizeMode.ResizeRight;
+                    overviewResizeMode = AdornerResizeMode.ResizeRight;
                 }
 
-                switch (permResizeMode)
+                switch (overviewResizeMode)
                 {
                     case AdornerResizeMode.None: this.ClearValue(Window.CursorProperty);break;
                     case AdornerResizeMode.Move: this.Cursor = System.Windows.Input.Cursors.Hand; break;

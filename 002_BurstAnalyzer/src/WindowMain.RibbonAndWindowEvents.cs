@@ -379,15 +379,15 @@ namespace Burst_Analyzer
                 {
                     if ((string)rt.Header == "Start")
                     {
-                        old_mode = ChartAuxiliary.Mode;
+                        previousAuxMode = ChartAuxiliary.Mode;
                         ChartAuxiliary.Mode = ChartAuxModes.AuxiliaryFunction;
                     }
                     else if ((string)rt.Header == "FCS")
                     {
-                        if (old_mode == ChartAuxModes.AuxiliaryFunction)
+                        if (previousAuxMode == ChartAuxModes.AuxiliaryFunction)
                             ChartAuxiliary.Mode = ChartAuxModes.ACF;
                         else
-                            ChartAuxiliary.Mode = old_mode;
+                            ChartAuxiliary.Mode = previousAuxMode;
                     }
                     specialChartsLocked = true;
                     UpdateChartAuxiliary(sender);

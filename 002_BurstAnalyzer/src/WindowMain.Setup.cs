@@ -24,7 +24,7 @@ using System.Windows.Shell;
 namespace Burst_Analyzer
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for WindowMain.xaml
     /// </summary>
     [AppType("BurstAnalyzer", version = 1.2), LicenseProvider(typeof(BhLicenseProvider))]
     public partial class WindowMain : System.Windows.Controls.Ribbon.RibbonWindow
@@ -52,7 +52,7 @@ namespace Burst_Analyzer
             {
                 _specialChartsLocked = value;
                 sbiAuxChartLocked.Text = "";
-                ((Microsoft.Research.DynamicDataDisplay.Plotter)this.chartPlotterAuxiliary).CentralGrid.Background = System.Windows.Media.Brushes.White;
+                this.chartPlotterAuxiliary.CentralGrid.Background = System.Windows.Media.Brushes.White;
             }
         }
 
@@ -99,14 +99,14 @@ namespace Burst_Analyzer
 
         private GridLength previousExpandLength = new GridLength(300);
 
-        private AdornerResizeMode permResizeMode;
+        private AdornerResizeMode overviewResizeMode;
 
         private bool _mouseDown;
 
         int newMarkerStartBin, newMarkerStopBin;
 
         int chartXPosBin;
-        private ChartAuxModes old_mode = ChartAuxModes.AuxiliaryFunction;
+        private ChartAuxModes previousAuxMode = ChartAuxModes.AuxiliaryFunction;
 
         private double startTime_backup;
         private double stopTime_backup;
