@@ -31,14 +31,14 @@ namespace Burst_Analyzer
         private void ChartAuxiliary_ScaleY(double? ymin, double? ymax)
         {
             Rect rect = new Rect();
-            Point zero60 = new Point(0, ymin ?? 0),
-                      zero320 = new Point(0, ymax ?? 1);
+            Point lowerPoint = new Point(0, ymin ?? 0),
+                      upperPoint = new Point(0, ymax ?? 1);
 
             rect = chartPlotterAuxiliary.Viewport.Visible;
 
-            zero60 = zero60.DataToViewport(chartPlotterAuxiliary.Viewport.Transform); zero320 = zero320.DataToViewport(chartPlotterAuxiliary.Viewport.Transform);
-            rect.Y = zero60.Y - (zero320.Y - zero60.Y)*0.05;
-            rect.Height = (zero320.Y - zero60.Y)*1.1;
+            lowerPoint = lowerPoint.DataToViewport(chartPlotterAuxiliary.Viewport.Transform); upperPoint = upperPoint.DataToViewport(chartPlotterAuxiliary.Viewport.Transform);
+            rect.Y = lowerPoint.Y - (upperPoint.Y - lowerPoint.Y)*0.05;
+            rect.Height = (upperPoint.Y - lowerPoint.Y)*1.1;
 
             chartPlotterAuxiliary.Viewport.Visible = rect;
             return;
@@ -50,7 +50,7 @@ namespace Burst_Analyzer
         {
             SetChartX1X2(chartPlotterMain, startTime_ms, stopTime_ms);
 
-            Cursor crsrCur = Cursor;
+            Cursor previousCursor = Cursor;
             Cursor = System.Windows.Input.Cursors.Wait;
 
             if (spcDataFile == null)
@@ -64,7 +64,7 @@ namespace Burst_Analyzer
             ChartMain_AutoScaleY();
             UpdateChartAuxiliary(null);
             UpdateChartHistogram();
-            Cursor = crsrCur;
+            Cursor = previousCursor;
         }
 
         private string ChartLabelLog10(Microsoft.Research.DynamicDataDisplay.Charts.Axes.LabelTickInfo<double> tickInfo, string strformat)
@@ -100,7 +100,7 @@ namespace Burst_Analyzer
             if (spcDataFile != null && !spcDataFile.HasError)
             {
                 System.ComponentModel.ICollectionView cv = System.Windows.Data.CollectionViewSource.GetDefaultView(rcbFitFuncList.ItemsSource);
-                FitFunc cury = (FitFunc)cv.CurrentItem;
+                FitFunc currentFitFunc = (FitFunc)cv.CurrentItem;
 
                 Double currPhotCount = photonHandling.Count / (photonHandling.CacheStop_ms - photonHandling.CacheStart_ms + 1);
                 
@@ -316,7 +316,7 @@ namespace Burst_Analyzer
                         FCS.DataFileName = Path.GetFileName(_currentFile.FileName);
                         
                         ShowFcs(FCS);
-                        fitFuncWithData = InitFitFcs(FCS, cury);
+                        fitFuncWithData = InitFitFcs(FCS, currentFitFunc);
                         if (fitFuncWithData != null)
                         {
                             FitFcs(fitFuncWithData);
@@ -342,9 +342,9 @@ namespace Burst_Analyzer
 
                             ChartAuxiliary_ScaleY(ymin, ymax);
                             chartPlotterAuxiliary_TitleX.Content = ChartAuxiliary.TitleX;
-                            chartPlotterAuxiliary_TitleY.Content = auxdef.Name as string;
-                            chartPlotterAuxiliary_Header.Content = (auxdef.Name as string) + " [" +
-                                (auxdef.FunctionString as string) + "]";
+                            chartPlotterAuxiliary_TitleY.Content = auxdef.Name;
+                            chartPlotterAuxiliary_Header.Content = auxdef.Name + " [" +
+                                auxdef.FunctionString + "]";
                         }
                         else
                         {
@@ -391,8 +391,6 @@ namespace Burst_Analyzer
 
                 EnumerableDataSource<int> hds = new EnumerableDataSource<int>(photonHandling.TimeTraceX);
                 hds.SetXMapping(x => photonHandling.TimeBin_ms * x);
-
-                Color yellowblue = Color.FromRgb(0, 127, 255);
 
                 foreach (LineGraph lg in lineGraphMain)
                 {
@@ -441,7 +439,7 @@ namespace Burst_Analyzer
 
             for (int i = 0; i < AuxFunc1.GetParamNames.Length; i++)
             {   ParamArrayOrder[i] = Convert.ToInt16(AuxFunc1.GetParamNames[i].Substring(1, 1)) - 1;    }
-            object[] tempdata = new object[ParamArrayOrder.Length];
+            object[] paramValues = new object[ParamArrayOrder.Length];
 
             AuxiliaryFunctionDef auxdef = project.Config.AuxFuncList.Items[cbAuxChartType.SelectedIndex-2];
 
@@ -451,9 +449,9 @@ namespace Burst_Analyzer
                 for (int j = 0; j < b.Count; j++)
                 {
                     for (int p = 0; p < ParamArrayOrder.Length; p++)
-                    { tempdata[p] = (object)photonHandling.TimeTracesY[ParamArrayOrder[p]][j]; }
+                    { paramValues[p] = photonHandling.TimeTracesY[ParamArrayOrder[p]][j]; }
 
-                    b.bins[j] = AuxFunc1.CalcUserFunc(tempdata);
+                    b.bins[j] = AuxFunc1.CalcUserFunc(paramValues);
                 }
             }
 
