@@ -34,7 +34,7 @@ namespace Burst_Analyzer
 
         private void chartPlotterMain_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var microTimeBinSize = project.Config.TimeBin_ms;
+            var timeBin_ms = project.Config.TimeBin_ms;
 
             // Calculate coordinates of already selected object (burst or step)
             var oldStartTimeOfSelCursor_bins = chartXPosBin;
@@ -42,10 +42,10 @@ namespace Burst_Analyzer
             if (project.MouseHoverItem is ProjectRangeViewModel)
             {
                 oldStartTimeOfSelCursor_bins =
-                    (int)Math.Round(((ProjectRangeViewModel)project.MouseHoverItem).Start / microTimeBinSize);
+                    (int)Math.Round(((ProjectRangeViewModel)project.MouseHoverItem).Start / timeBin_ms);
                 oldStopTimeOfSelCursor_bins =
                     (int)Math.Round((((ProjectRangeViewModel)project.MouseHoverItem).Start
-                    + ((ProjectRangeViewModel)project.MouseHoverItem).Width) / microTimeBinSize);
+                    + ((ProjectRangeViewModel)project.MouseHoverItem).Width) / timeBin_ms);
             }
 
             switch (cursorHandling.CursorMode)
@@ -54,7 +54,7 @@ namespace Burst_Analyzer
                     cursorHandling.CursorMode = CursorHandling.CursorModes.Zooming;
                     newMarkerStartBin = chartXPosBin;
                     newMarkerStopBin = chartXPosBin;
-                    cam.AddSelection(newMarkerStartBin * microTimeBinSize, newMarkerStopBin * microTimeBinSize);
+                    cam.AddSelection(newMarkerStartBin * timeBin_ms, newMarkerStopBin * timeBin_ms);
                     break;
                 case CursorHandling.CursorModes.StdResizeLeft:
                     cursorHandling.CursorMode = CursorHandling.CursorModes.Resizing;
@@ -600,8 +600,8 @@ namespace Burst_Analyzer
         {
             var paramList = new List<string>();
 
-            const int MaxThickness = 4;
-            for (int i = 0; i < MaxThickness; i++)
+            const int MaxIntensityParams = 4;
+            for (int i = 0; i < MaxIntensityParams; i++)
             {
                 var param = "I" + (i + 1);
                 if (functionString.Contains(param))
@@ -647,7 +647,7 @@ namespace Burst_Analyzer
         /// Computes mean and peak count rates of all time traces within the given range.
         /// </summary>
         private void GetProjectProperty_Intensity(double start_ms, double width_ms,
-                                                  ref double[] sumY, ref double[] peakY)
+                                                  ref double[] meanY, ref double[] peakY)
         {
             const int IntensityOnly = 1;
 
@@ -657,7 +657,7 @@ namespace Burst_Analyzer
 
             for (int t = 0; t < photonHandling.TimeTracesCount; t++)
             {
-                sumY[t] = 0;
+                meanY[t] = 0;
                 peakY[t] = double.NegativeInfinity;
             }
 
@@ -669,14 +669,14 @@ namespace Burst_Analyzer
                                                            project.Config.ParamNoiseCorrection);
                 for (int t = 0; t < bin.Length; t++)
                 {
-                    sumY[t] += bin[t] / cacheBin_ms;
+                    meanY[t] += bin[t] / cacheBin_ms;
                     peakY[t] = Math.Max(bin[t] / cacheBin_ms, peakY[t]);
                 }
             }
 
             for (int t = 0; t < photonHandling.TimeTracesCount; t++)
             {
-                sumY[t] /= cacheSize;
+                meanY[t] /= cacheSize;
             }
         }
 
@@ -693,12 +693,12 @@ namespace Burst_Analyzer
             double sumWeight = 0;
 
             // Used user parameter indexes 0..3
-            var varStringIdx = new int[auxFunc.GetParamNames.Length];
+            var paramTraceIdx = new int[auxFunc.GetParamNames.Length];
             for (int i = 0; i < auxFunc.GetParamNames.Length; i++)
             {
-                varStringIdx[i] = Convert.ToInt16(auxFunc.GetParamNames[i].Substring(1, 1)) - 1;
+                paramTraceIdx[i] = Convert.ToInt16(auxFunc.GetParamNames[i].Substring(1, 1)) - 1;
             }
-            var dblarr = new object[varStringIdx.Length];
+            var paramValues = new object[paramTraceIdx.Length];
 
             for (int cacheIdx = 0; cacheIdx < cacheSize; cacheIdx++)
             {
@@ -707,23 +707,23 @@ namespace Burst_Analyzer
                                                       project.Config.ParamTimeTraces,
                                                       project.Config.ParamNoiseCorrection);
 
-                for (int i = 0; i < varStringIdx.Length; i++)
+                for (int i = 0; i < paramTraceIdx.Length; i++)
                 {
-                    dblarr[i] = bin[varStringIdx[i]];
+                    paramValues[i] = bin[paramTraceIdx[i]];
                 }
 
                 if (weighted)
                 {
-                    for (int i = 0; i < varStringIdx.Length; i++)
+                    for (int i = 0; i < paramTraceIdx.Length; i++)
                     {
-                        arrayWeight[cacheIdx] += (bin[varStringIdx[i]]);
+                        arrayWeight[cacheIdx] += (bin[paramTraceIdx[i]]);
                     }
                 }
                 else
                 {
                     arrayWeight[cacheIdx] = 1;
                 }
-                arrayYval[cacheIdx] = auxFunc.CalcUserFunc(dblarr);
+                arrayYval[cacheIdx] = auxFunc.CalcUserFunc(paramValues);
                 if (double.IsNaN(arrayYval[cacheIdx]))
                 {
                     arrayWeight[cacheIdx] = 0;
