@@ -23,46 +23,46 @@ namespace Burst_Analyzer
 
 		private void CalcGroupItemData(double start_ms, double width_ms, EnumPropSet propSet, ProjectRangeViewModel itemVM)
 		{
-			double[] max_y;
-			double[] sd_y;
+			double[] meanY;
+			double[] peakOrStdY;
 			int i;
-			double[] tau;
+			double[] lifetimes_ns;
 			var propItems = new List<ProjectPropertyViewModel>();
-			UserFunc f;
-			string[] varnamesAll;
-			string lbl;
-			string[] lblN;
-			double[] N;
+			UserFunc userFunc;
+			string[] intensityParams;
+			string funcName;
+			string[] fitParamNames;
+			double[] fitParamValues;
 			switch (propSet)
 			{
 				case EnumPropSet.Intensity:
-					max_y = new double[photonHandling.TimeTracesCount];
-					sd_y = new double[photonHandling.TimeTracesCount];
-					GetProjectProperty_Intensity(start_ms, width_ms, ref max_y, ref sd_y);
-					for (i = 0; i < max_y.Length; i++)
+					meanY = new double[photonHandling.TimeTracesCount];
+					peakOrStdY = new double[photonHandling.TimeTracesCount];
+					GetProjectProperty_Intensity(start_ms, width_ms, ref meanY, ref peakOrStdY);
+					for (i = 0; i < meanY.Length; i++)
 						if (project.Config.ParamTimeTraces.TimeTraceList[i].RouterList.Count > 0)
-							itemVM.SetPropItem(propSet.ToString(), "Mean", i, max_y[i], true);
+							itemVM.SetPropItem(propSet.ToString(), "Mean", i, meanY[i], true);
 
-					for (i = 0; i < sd_y.Length; i++)
+					for (i = 0; i < peakOrStdY.Length; i++)
 						if (project.Config.ParamTimeTraces.TimeTraceList[i].RouterList.Count > 0)
-							itemVM.SetPropItem(propSet.ToString(), "Peak", i, sd_y[i], false);
+							itemVM.SetPropItem(propSet.ToString(), "Peak", i, peakOrStdY[i], false);
 					break;
 
 
 
 				case EnumPropSet.AuxFunc:
-					f = new UserFunc();
+					userFunc = new UserFunc();
 					foreach (var item in project.Config.AuxFuncList.Items)
 					{
-						varnamesAll = null;
-						ExtractIntensityParams(item.FunctionString, ref varnamesAll);
-						f.SetFunction(item.Name, item.FunctionString, varnamesAll);
-						if (f.HasError) continue;
-						max_y = new double[1];
-						sd_y = new double[1];
-						GetProjectProperty_AuxFuncs(start_ms, width_ms, f, project.Config.AuxFuncCalcWeighted, ref max_y, ref sd_y);
-						itemVM.SetPropItem(propSet.ToString(), "Mean", 0, max_y[0], true);
-						itemVM.SetPropItem(propSet.ToString(), "StDev", 0, sd_y[0], true);
+						intensityParams = null;
+						ExtractIntensityParams(item.FunctionString, ref intensityParams);
+						userFunc.SetFunction(item.Name, item.FunctionString, intensityParams);
+						if (userFunc.HasError) continue;
+						meanY = new double[1];
+						peakOrStdY = new double[1];
+						GetProjectProperty_AuxFuncs(start_ms, width_ms, userFunc, project.Config.AuxFuncCalcWeighted, ref meanY, ref peakOrStdY);
+						itemVM.SetPropItem(propSet.ToString(), "Mean", 0, meanY[0], true);
+						itemVM.SetPropItem(propSet.ToString(), "StDev", 0, peakOrStdY[0], true);
 
 					}
 					break;
@@ -70,14 +70,14 @@ namespace Burst_Analyzer
 
 
 				case EnumPropSet.LifeTime:
-					tau = null;
+					lifetimes_ns = null;
 
-					GetProjectProperty_Lifetime(start_ms, width_ms, ref tau);
-					for (i = 0; i < tau.Length; i++)
+					GetProjectProperty_Lifetime(start_ms, width_ms, ref lifetimes_ns);
+					for (i = 0; i < lifetimes_ns.Length; i++)
 					{
 						if (project.Config.ParamTimeTraces.TimeTraceList[i].RouterList.Count > 0)
 						{
-							itemVM.SetPropItem(propSet.ToString(), "tau", i, tau[i] - project.Config.ParamLifetimeCorrections.Items[i].Offset_ns, true);
+							itemVM.SetPropItem(propSet.ToString(), "tau", i, lifetimes_ns[i] - project.Config.ParamLifetimeCorrections.Items[i].Offset_ns, true);
 						}
 					}
 					break;
@@ -85,17 +85,17 @@ namespace Burst_Analyzer
 
 
 				case EnumPropSet.ACF:
-					lblN = null;
-					N = null;
+					fitParamNames = null;
+					fitParamValues = null;
 
-					GetProjectProperty_ACF(start_ms, width_ms, ref lblN, ref N, out lbl);
+					GetProjectProperty_ACF(start_ms, width_ms, ref fitParamNames, ref fitParamValues, out funcName);
 
-					if (lblN != null)
+					if (fitParamNames != null)
 					{
-						itemVM.SetPropItem(propSet.ToString(), lbl, 0, double.NaN, false);
-						for (i = 0; i < lblN.Length; i++)
+						itemVM.SetPropItem(propSet.ToString(), funcName, 0, double.NaN, false);
+						for (i = 0; i < fitParamNames.Length; i++)
 						{
-							itemVM.SetPropItem(propSet.ToString(), lblN[i], 0, N[i], true);
+							itemVM.SetPropItem(propSet.ToString(), fitParamNames[i], 0, fitParamValues[i], true);
 						}
 					}
 					break;
@@ -103,17 +103,17 @@ namespace Burst_Analyzer
 
 
 				case EnumPropSet.CCF:
-					lblN = null;
-					N = null;
+					fitParamNames = null;
+					fitParamValues = null;
 
-					GetProjectProperty_CCF(start_ms, width_ms, ref lblN, ref N, out lbl);
+					GetProjectProperty_CCF(start_ms, width_ms, ref fitParamNames, ref fitParamValues, out funcName);
 
-					if (lblN != null)
+					if (fitParamNames != null)
 					{
-						itemVM.SetPropItem(propSet.ToString(), lbl, 0, double.NaN, false);
-						for (i = 0; i < lblN.Length; i++)
+						itemVM.SetPropItem(propSet.ToString(), funcName, 0, double.NaN, false);
+						for (i = 0; i < fitParamNames.Length; i++)
 						{
-							itemVM.SetPropItem(propSet.ToString(), lblN[i], 0, N[i], true);
+							itemVM.SetPropItem(propSet.ToString(), fitParamNames[i], 0, fitParamValues[i], true);
 						}
 					}
 					break;
@@ -237,9 +237,9 @@ namespace Burst_Analyzer
 				project.Load(dlg.FileName);
 				SetProjectBindings();
 			}
-			catch (Exception stopped)
+			catch (Exception ex)
 			{
-				MessageBox.Show(stopped.Message, "Burst Analyzer", MessageBoxButton.OK, MessageBoxImage.Error);
+				MessageBox.Show(ex.Message, "Burst Analyzer", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 		}
 
@@ -675,27 +675,27 @@ namespace Burst_Analyzer
 
 		private void FindBursts()
 		{
-			var bu = new Utilities.FindBursts(photonHandling, spcDataFile, project.Config.ParamBurst, project.Config.ParamTimeTraces, project.Config.ParamNoiseCorrection);
-			var pb = new WindowProgressBar(bu) { Title = "Burst Finder" };
+			var burstFinder = new Utilities.FindBursts(photonHandling, spcDataFile, project.Config.ParamBurst, project.Config.ParamTimeTraces, project.Config.ParamNoiseCorrection);
+			var pb = new WindowProgressBar(burstFinder) { Title = "Burst Finder" };
 
 			pb.Owner = this;
-			bu.Execute(startTime_ms, stopTime_ms);
+			burstFinder.Execute(startTime_ms, stopTime_ms);
 			pb.ShowDialog();
 
-			if (bu.Bursts != null)
+			if (burstFinder.Bursts != null)
 			{
-				pb = new WindowProgressBar(bu) { Title = "Burst Finder", Owner = this };
+				pb = new WindowProgressBar(burstFinder) { Title = "Burst Finder", Owner = this };
 				pb.buttonCancel.Visibility = Visibility.Hidden;
 				pb.tbStatus.Text = "Removing existing Bursts...";
 				pb.Show();
 				DeleteAllBursts_Executed(this, null);
 				specialChartsLocked = true;
-				for (var i = 0; i < bu.Bursts.Count; i++)
+				for (var i = 0; i < burstFinder.Bursts.Count; i++)
 				{
-					pb.tbStatus.Text = "Adding Burst " + i + " of " + bu.Bursts.Count;
-					pb.progressBar1.Value = i * 100 / bu.Bursts.Count;
+					pb.tbStatus.Text = "Adding Burst " + i + " of " + burstFinder.Bursts.Count;
+					pb.progressBar1.Value = i * 100 / burstFinder.Bursts.Count;
 					Application.DoEvents();
-					project.AddBurst(bu.Bursts[i].Start_ms, bu.Bursts[i].Width_ms, _currentFile);
+					project.AddBurst(burstFinder.Bursts[i].Start_ms, burstFinder.Bursts[i].Width_ms, _currentFile);
 
 				}
 				pb.tbStatus.Text = "Done";
