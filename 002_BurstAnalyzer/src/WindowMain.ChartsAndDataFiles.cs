@@ -27,7 +27,7 @@ using System.Windows.Threading;
 namespace Burst_Analyzer
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for WindowMain.xaml
     /// </summary>
     public partial class WindowMain : RibbonWindow
     {
@@ -82,18 +82,18 @@ namespace Burst_Analyzer
 
             chartPlotterMain.DataContext = cursorHandling;
 
-            var xAxis_ = chartPlotterMain.HorizontalAxis as HorizontalAxis;
-            if (xAxis_ != null)
+            var xAxisMain = chartPlotterMain.HorizontalAxis as HorizontalAxis;
+            if (xAxisMain != null)
             {
-                xAxis_.LabelProvider.SetCustomFormatter((x) => {
+                xAxisMain.LabelProvider.SetCustomFormatter((x) => {
                     return (x.Tick).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 });
             }
 
-            var yAxis_ = chartPlotterMain.VerticalAxis as VerticalAxis;
-            if (yAxis_ != null)
+            var yAxisMain = chartPlotterMain.VerticalAxis as VerticalAxis;
+            if (yAxisMain != null)
             {
-                yAxis_.LabelProvider.SetCustomFormatter((x) =>
+                yAxisMain.LabelProvider.SetCustomFormatter((x) =>
                 {
                     return (x.Tick).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 });
@@ -269,40 +269,40 @@ namespace Burst_Analyzer
         {
             if (project.Items == null) return;
 
-            var tmpprefix = System.IO.Path.GetDirectoryName(filename);
-            var newprefix = tmpprefix;
+            var oldPrefix = System.IO.Path.GetDirectoryName(filename);
+            var newPrefix = oldPrefix;
 
             var folderBrowser = new System.Windows.Forms.FolderBrowserDialog();
             folderBrowser.Description = "Select Path to replace \"" + filename + "\":";
             folderBrowser.SelectedPath = System.IO.Path.GetDirectoryName(project.Filename);
             if (folderBrowser.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                newprefix = folderBrowser.SelectedPath;
+                newPrefix = folderBrowser.SelectedPath;
                 filename = folderBrowser.SelectedPath + System.IO.Path.DirectorySeparatorChar + System.IO.Path.GetFileName(filename);
                 if (project.Items.Count > 1)
                 {
-                    int ixt = tmpprefix.Length - 1; int ixn = newprefix.Length - 1;
-                    while (ixt > 0 & ixn > 0)
+                    int oldIdx = oldPrefix.Length - 1; int newIdx = newPrefix.Length - 1;
+                    while (oldIdx > 0 & newIdx > 0)
                     {
-                        if (tmpprefix[ixt] == newprefix[ixn]) { ixt--; ixn--; } else { break; }
+                        if (oldPrefix[oldIdx] == newPrefix[newIdx]) { oldIdx--; newIdx--; } else { break; }
                     }
-                    ixt++; ixn++;
-                    if (ixt < tmpprefix.Length) { tmpprefix = tmpprefix.Remove(ixt); }
-                    if (ixn < newprefix.Length) { newprefix = newprefix.Remove(ixn); }
+                    oldIdx++; newIdx++;
+                    if (oldIdx < oldPrefix.Length) { oldPrefix = oldPrefix.Remove(oldIdx); }
+                    if (newIdx < newPrefix.Length) { newPrefix = newPrefix.Remove(newIdx); }
 
-                    if (MessageBox.Show("Apply new root path \"" + newprefix + "\" to all other files in this project?", "Burst Analyzer", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                    if (MessageBox.Show("Apply new root path \"" + newPrefix + "\" to all other files in this project?", "Burst Analyzer", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
                         foreach (var item in project.Items)
                         {
                             if (item is ProjectFileViewModel)
                             {
-                                if (tmpprefix != "")
+                                if (oldPrefix != "")
                                 {
-                                    ((ProjectFileViewModel)item).FileName = ((ProjectFileViewModel)item).FileName.Replace(tmpprefix, newprefix);
+                                    ((ProjectFileViewModel)item).FileName = ((ProjectFileViewModel)item).FileName.Replace(oldPrefix, newPrefix);
                                 }
                                 else
                                 {
-                                    ((ProjectFileViewModel)item).FileName = newprefix + System.IO.Path.DirectorySeparatorChar + ((ProjectFileViewModel)item).FileName;
+                                    ((ProjectFileViewModel)item).FileName = newPrefix + System.IO.Path.DirectorySeparatorChar + ((ProjectFileViewModel)item).FileName;
                                 }
                             }
                         }
@@ -381,20 +381,20 @@ namespace Burst_Analyzer
                         double xPos = (Math.Min(newMarkerStartBin, newMarkerStopBin) * project.Config.TimeBin_ms);
                         double width = Math.Abs(newMarkerStopBin - newMarkerStartBin) * project.Config.TimeBin_ms;
 
-                        ProjectTreeItemViewModel parentProject = null;
+                        ProjectTreeItemViewModel parentBurst = null;
                         foreach (var item in _currentFile.Items)
                         {
                             if (item is ProjectBurstViewModel)
                             {
                                 if (((ProjectBurstViewModel)item).Start > xPos) { break; }
-                                parentProject = (ProjectTreeItemViewModel)item;
+                                parentBurst = item;
                             }
                         }
 
-                        if (parentProject == null) { cursorHandling.CursorMode = CursorHandling.CursorModes.Standard; return; }
+                        if (parentBurst == null) { cursorHandling.CursorMode = CursorHandling.CursorModes.Standard; return; }
 
 
-                        project.AddStep(xPos, width, parentProject);
+                        project.AddStep(xPos, width, parentBurst);
                         cursorHandling.CursorMode = CursorHandling.CursorModes.Standard;
                     }
 
@@ -502,15 +502,15 @@ namespace Burst_Analyzer
         /// </summary>
         private void SetChartX1X2(Microsoft.Research.DynamicDataDisplay.ChartPlotter chartPlotter, double x1, double x2)
         {
-            var oriRange = chartPlotter.Visible;
-            var tmp1 = new Point(x1, 0);
-            var tmp2 = new Point(x2, 1);
-            tmp1 = tmp1.DataToViewport(chartPlotter.Viewport.Transform);
-            tmp2 = tmp2.DataToViewport(chartPlotter.Viewport.Transform);
+            var visibleRange = chartPlotter.Visible;
+            var point1 = new Point(x1, 0);
+            var point2 = new Point(x2, 1);
+            point1 = point1.DataToViewport(chartPlotter.Viewport.Transform);
+            point2 = point2.DataToViewport(chartPlotter.Viewport.Transform);
 
-            oriRange.X = Math.Min(tmp1.X, tmp2.X);
-            oriRange.Width = Math.Abs(tmp2.X - tmp1.X);
-            chartPlotter.Visible = oriRange;
+            visibleRange.X = Math.Min(point1.X, point2.X);
+            visibleRange.Width = Math.Abs(point2.X - point1.X);
+            chartPlotter.Visible = visibleRange;
         }
 
         /// <summary>
@@ -518,18 +518,16 @@ namespace Burst_Analyzer
         /// </summary>
         private void GetChartX1X2(Microsoft.Research.DynamicDataDisplay.ChartPlotter chartPlotter, out double x1, out double x2)
         {
-            var oriRange = chartPlotter.Visible;
-            Point tmp1 = new Point();
-            Point tmp2 = new Point();
-            tmp1 = oriRange.BottomLeft.ViewportToData(chartPlotter.Viewport.Transform);
-            tmp2 = oriRange.TopRight.ViewportToData(chartPlotter.Viewport.Transform);
-            x1 = tmp1.X;
-            x2 = tmp2.X;
+            var visibleRange = chartPlotter.Visible;
+            Point bottomLeft = visibleRange.BottomLeft.ViewportToData(chartPlotter.Viewport.Transform);
+            Point topRight = visibleRange.TopRight.ViewportToData(chartPlotter.Viewport.Transform);
+            x1 = bottomLeft.X;
+            x2 = topRight.X;
 
         }
 
         /// <summary>
-        /// Fets the valid visible range for the y-axis.
+        /// Sets the valid visible range for the y-axis.
         /// </summary>
         private void ChartMain_AutoScaleY()
         {
