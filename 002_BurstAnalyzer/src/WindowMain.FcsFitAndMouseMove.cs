@@ -31,8 +31,8 @@ namespace Burst_Analyzer
             EnumerableDataSource<double> ds2 = new EnumerableDataSource<double>(spcDataFile.indexCharts[i].IdxFileY);
             ds1.SetXMapping(x => x);
             ds2.SetYMapping(y => y);
-            CompositeDataSource compositeDataSource1 = new CompositeDataSource(ds1, ds2);
-            lineGraphIdx.Add(chartPlotterOverview.AddLineGraph(compositeDataSource1, Color.FromRgb(0, 127, 255), 1));
+            CompositeDataSource compositeDataSource = new CompositeDataSource(ds1, ds2);
+            lineGraphIdx.Add(chartPlotterOverview.AddLineGraph(compositeDataSource, Color.FromRgb(0, 127, 255), 1));
           }  
         }
 
@@ -46,37 +46,37 @@ namespace Burst_Analyzer
         }
 
         #endregion
-        private void ShowFcs(ClassFCS FCS)
+        private void ShowFcs(ClassFCS fcs)
         {
-            if (FCS == null) return;
-            FCS.StopCalcDuration();
-            EnumerableDataSource<double> ds1 = new EnumerableDataSource<double>(FCS.CurveLogX());
-            EnumerableDataSource<double> ds2 = new EnumerableDataSource<double>(FCS.CurveY());
+            if (fcs == null) return;
+            fcs.StopCalcDuration();
+            EnumerableDataSource<double> ds1 = new EnumerableDataSource<double>(fcs.CurveLogX());
+            EnumerableDataSource<double> ds2 = new EnumerableDataSource<double>(fcs.CurveY());
             ds1.SetXMapping(x => x);
             ds2.SetYMapping(y => y);
-            CompositeDataSource compositeDataSource1 = new CompositeDataSource(ds1, ds2);
+            CompositeDataSource compositeDataSource = new CompositeDataSource(ds1, ds2);
             foreach (var item in lineGraphAuxiliary)
             {
                 chartPlotterAuxiliary.Children.Remove(item);
             }
             lineGraphAuxiliary.Clear();
-            lineGraphAuxiliary.Add(chartPlotterAuxiliary.AddLineGraphPlus(compositeDataSource1, Color.FromRgb(0, 127, 255), 1));
+            lineGraphAuxiliary.Add(chartPlotterAuxiliary.AddLineGraphPlus(compositeDataSource, Color.FromRgb(0, 127, 255), 1));
         }
 
         public static void function_fvec_lm(double[] param, double[] fi, object objFCS)
         {
             CurveFit.FitFuncWithData fcs = (CurveFit.FitFuncWithData)objFCS;
 
-            int index = 1;
-            int index2 = 0;
+            int modelParamNo = 1;
+            int freeParamIdx = 0;
             foreach (CurveFit.FitParam item in fcs.FitParamList)
             {
                 if (!item.Fixed)
                 {
-                    fcs.FitModel.SetParamValue(index, param[index2]);
-                    index2++;
+                    fcs.FitModel.SetParamValue(modelParamNo, param[freeParamIdx]);
+                    freeParamIdx++;
                 }
-                index++;
+                modelParamNo++;
 
             }
 
@@ -90,16 +90,16 @@ namespace Burst_Analyzer
         {
             CurveFit.FitFuncWithData fcs = (CurveFit.FitFuncWithData)objFCS;
 
-            int index = 1;
-            int index2 = 0;
+            int modelParamNo = 1;
+            int freeParamIdx = 0;
             foreach (CurveFit.FitParam item in fcs.FitParamList)
             {
                 if (!item.Fixed)
                 {
-                    fcs.FitModel.SetParamValue(index, param[index2]);
-                    index2++;
+                    fcs.FitModel.SetParamValue(modelParamNo, param[freeParamIdx]);
+                    freeParamIdx++;
                 }
-                index++;
+                modelParamNo++;
 
             }
             fcs.FitModel.SetParamValue(0, x[0]);
@@ -155,7 +155,7 @@ namespace Burst_Analyzer
             //Init Param, LBound, and UBound. All with the same size. -- If a parameter is not fixed, it will be ommited.
             double[] param = new double[num_param];
             double[] lbound = new double[num_param];
-            double[] ubound = new double[num_param];;
+            double[] ubound = new double[num_param];
             int index = 0;
             foreach (CurveFit.FitParam item in fcs.FitParamList)
             {
@@ -173,8 +173,7 @@ namespace Burst_Analyzer
                 fcs.FitParamList[i].Value = fcs.FitParamList[i].InitValue;
 
             }
-            int tmp = fcs.DataX.Length;
-            double[] data_y = new double[fcs.DataY.Length];
+            double[] fitY = new double[fcs.DataY.Length];
 
             //Doing the fit!
             double epsx = 0;
@@ -203,14 +202,14 @@ namespace Burst_Analyzer
 
             //Save recent results
             index = 0;
-            int index2 = 0;
+            int freeParamIdx = 0;
             foreach (CurveFit.FitParam item in fcs.FitParamList)
             {
                 if (!item.Fixed)
                 {
-                    fcs.FitModel.SetParamValue((index + 1), param[index2]);
-                    fcs.FitParamList[index].Value = param[index2];
-                    index2++;
+                    fcs.FitModel.SetParamValue((index + 1), param[freeParamIdx]);
+                    fcs.FitParamList[index].Value = param[freeParamIdx];
+                    freeParamIdx++;
 
                 }
                 index++;
@@ -223,9 +222,9 @@ namespace Burst_Analyzer
                 {
                     fcs.FitModel.SetParamValue(0, fcs.DataX[i]);
                     y = fcs.FitModel.Calc();
-                    data_y[i] = (double.IsNaN(y)) ? 0 : y;
+                    fitY[i] = (double.IsNaN(y)) ? 0 : y;
                 }
-                fcs.FitY = data_y;
+                fcs.FitY = fitY;
             }
         }
 
@@ -246,7 +245,7 @@ namespace Burst_Analyzer
             //Init Param, LBound, and UBound. All with the same size. -- If a parameter is not fixed, it will be ommited.
             double[] param = new double[num_param];
             double[] lbound = new double[num_param];
-            double[] ubound = new double[num_param]; ;
+            double[] ubound = new double[num_param];
             int index = 0;
             foreach (CurveFit.FitParam item in fcs.FitParamList)
             {
@@ -274,8 +273,7 @@ namespace Burst_Analyzer
                 fcs.FitParamList[i].Value = fcs.FitParamList[i].InitValue;
 
             }
-            int tmp = fcs.DataX.Length;
-            double[] data_y = new double[fcs.DataY.Length];
+            double[] fitY = new double[fcs.DataY.Length];
 
             //Doing the fit!
             double epsx = 0.000001;
@@ -311,14 +309,14 @@ namespace Burst_Analyzer
 
             //Save recent results
             index = 0;
-            int index2 = 0;
+            int freeParamIdx = 0;
             foreach (CurveFit.FitParam item in fcs.FitParamList)
             {
                 if (!item.Fixed)
                 {
-                    fcs.FitModel.SetParamValue((index + 1), param[index2]);
-                    fcs.FitParamList[index].Value = param[index2];
-                    index2++;
+                    fcs.FitModel.SetParamValue((index + 1), param[freeParamIdx]);
+                    fcs.FitParamList[index].Value = param[freeParamIdx];
+                    freeParamIdx++;
 
                 }
                 index++;
@@ -331,9 +329,9 @@ namespace Burst_Analyzer
                 {
                     fcs.FitModel.SetParamValue(0, fcs.DataX[i]);
                     y = fcs.FitModel.Calc();
-                    data_y[i] = (double.IsNaN(y)) ? 0 : y;
+                    fitY[i] = (double.IsNaN(y)) ? 0 : y;
                 }
-                fcs.FitY = data_y;
+                fcs.FitY = fitY;
             }
         }
 
@@ -350,8 +348,8 @@ namespace Burst_Analyzer
             EnumerableDataSource<double> ds2 = new EnumerableDataSource<double>(fcs.FitY);
             ds1.SetXMapping(x => x);
             ds2.SetYMapping(y => y);
-            CompositeDataSource compositeDataSource1 = new CompositeDataSource(ds1, ds2);
-            lineGraphAuxiliary.Add(chartPlotterAuxiliary.AddLineGraphPlus(compositeDataSource1, Color.FromRgb(255, 0, 0), 1));
+            CompositeDataSource compositeDataSource = new CompositeDataSource(ds1, ds2);
+            lineGraphAuxiliary.Add(chartPlotterAuxiliary.AddLineGraphPlus(compositeDataSource, Color.FromRgb(255, 0, 0), 1));
 
             // Write Rate in Status Bar
             double rate = double.NaN;
@@ -365,10 +363,8 @@ namespace Burst_Analyzer
         private void chartPlotterOverview_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             _mouseDown = true;
-            Point p = new Point();
-            Point p2 = new Point();
-            p = e.GetPosition(chartPlotterOverview.Viewport);
-            p2 = p.ScreenToData(chartPlotterOverview.Viewport.Transform);
+            Point p = e.GetPosition(chartPlotterOverview.Viewport);
+            Point p2 = p.ScreenToData(chartPlotterOverview.Viewport.Transform);
             mouseTime_ms = p2.X;
 
             Mouse.RemoveMouseUpHandler(this, chartPlotterOverview_MouseLeftButtonUp);
@@ -383,17 +379,14 @@ namespace Burst_Analyzer
             Mouse.RemoveMouseMoveHandler(this, chartPlotterOverview_MouseMove);
             if (_mouseDown)
             {
-                Point p = new Point();
-                Point p2 = new Point();
-                double MouseTMP = mouseTime_ms;
-                p = e.GetPosition(chartPlotterOverview.Viewport);
-                p2 = p.ScreenToData(chartPlotterOverview.Viewport.Transform);
-                MouseTMP = p2.X;
+                Point p = e.GetPosition(chartPlotterOverview.Viewport);
+                Point p2 = p.ScreenToData(chartPlotterOverview.Viewport.Transform);
+                double newMouseTime_ms = p2.X;
                 if (overviewResizeMode == AdornerResizeMode.None)
                 {
                     mouseTime_ms = (stopTime_ms + startTime_ms) / 2;
-                    startTime_ms += MouseTMP - mouseTime_ms;
-                    stopTime_ms += MouseTMP - mouseTime_ms;
+                    startTime_ms += newMouseTime_ms - mouseTime_ms;
+                    stopTime_ms += newMouseTime_ms - mouseTime_ms;
                     zoomRange.Value1 = startTime_ms;
                     zoomRange.Value2 = stopTime_ms;
                 }
@@ -406,12 +399,9 @@ namespace Burst_Analyzer
 
         private void chartPlotterOverview_MouseMove(object sender, MouseEventArgs e)
         {
-            Point p = new Point();
-            Point p2 = new Point();
-            double MouseTMP = mouseTime_ms;
-            p = e.GetPosition(chartPlotterOverview.Viewport);
-            p2 = p.ScreenToData(chartPlotterOverview.Viewport.Transform);
-            MouseTMP = p2.X;
+            Point p = e.GetPosition(chartPlotterOverview.Viewport);
+            Point p2 = p.ScreenToData(chartPlotterOverview.Viewport.Transform);
+            double newMouseTime_ms = p2.X;
 
             int BinOfChart = (int)Math.Round(p2.X / project.Config.TimeBin_ms);
             sbiXpos.Content = "x: " + (BinOfChart * project.Config.TimeBin_ms).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " ms";
@@ -419,20 +409,20 @@ namespace Burst_Analyzer
             if (_mouseDown)
             {
 
-                if (MouseTMP != mouseTime_ms)
+                if (newMouseTime_ms != mouseTime_ms)
                 {
                     switch (overviewResizeMode)
                     {
                         case AdornerResizeMode.Move:
-                            startTime_ms += MouseTMP - mouseTime_ms;
-                            stopTime_ms += MouseTMP - mouseTime_ms;
+                            startTime_ms += newMouseTime_ms - mouseTime_ms;
+                            stopTime_ms += newMouseTime_ms - mouseTime_ms;
                             break;
                         case AdornerResizeMode.ResizeLeft:
-                            startTime_ms += MouseTMP - mouseTime_ms;
+                            startTime_ms += newMouseTime_ms - mouseTime_ms;
                             if (startTime_ms > stopTime_ms) startTime_ms = stopTime_ms;
                             break;
                         case AdornerResizeMode.ResizeRight:
-                            stopTime_ms += MouseTMP - mouseTime_ms;
+                            stopTime_ms += newMouseTime_ms - mouseTime_ms;
                             if (stopTime_ms < startTime_ms) stopTime_ms = startTime_ms;
                             break;
                     }
@@ -445,7 +435,7 @@ namespace Burst_Analyzer
                     }
                     zoomRange.Value1 = startTime_ms;
                     zoomRange.Value2 = stopTime_ms;
-                    mouseTime_ms = MouseTMP;
+                    mouseTime_ms = newMouseTime_ms;
                 }
 
 
@@ -585,33 +575,33 @@ namespace Burst_Analyzer
             {
                 if (project.MouseHoverItem is ProjectBurstViewModel)
                 {
-                    var b = (ProjectBurstViewModel)project.MouseHoverItem; //instead of using selected item&curosr catch, we take the recent highlighted item. these can differ, if retunr the item immediately after cursurresize mode (first outer if-block)
+                    var burst = (ProjectBurstViewModel)project.MouseHoverItem; //instead of using selected item&curosr catch, we take the recent highlighted item. these can differ, if retunr the item immediately after cursurresize mode (first outer if-block)
 
-                    b.Start = Math.Min(newMarkerStartBin, newMarkerStopBin) * project.Config.TimeBin_ms;
-                    b.Width = Math.Abs(newMarkerStopBin - newMarkerStartBin) * project.Config.TimeBin_ms;
-                    cam.UpdateBurst(b);
+                    burst.Start = Math.Min(newMarkerStartBin, newMarkerStopBin) * project.Config.TimeBin_ms;
+                    burst.Width = Math.Abs(newMarkerStopBin - newMarkerStartBin) * project.Config.TimeBin_ms;
+                    cam.UpdateBurst(burst);
                     
                 }
 
                 if (project.MouseHoverItem is ProjectStepViewModel)
                 {
-                    var s = (ProjectStepViewModel)project.MouseHoverItem;
+                    var step = (ProjectStepViewModel)project.MouseHoverItem;
                     
-                    s.Start = Math.Min(newMarkerStartBin, newMarkerStopBin)*project.Config.TimeBin_ms;
-                    s.Width = Math.Abs(newMarkerStopBin - newMarkerStartBin)*project.Config.TimeBin_ms;
-                    cam.UpdateStep(s);
+                    step.Start = Math.Min(newMarkerStartBin, newMarkerStopBin)*project.Config.TimeBin_ms;
+                    step.Width = Math.Abs(newMarkerStopBin - newMarkerStartBin)*project.Config.TimeBin_ms;
+                    cam.UpdateStep(step);
                 }
             }
         }
 
         private ProjectTreeItemViewModel UpdateMouseHoverProjectItem(ProjectTreeItemViewModel item, double catchStart, double catchStop, out bool mouseHoverStartMarker, out bool mouseHoverStopMarker)
         {
-          ProjectTreeItemViewModel ptivm = null;
+          ProjectTreeItemViewModel hoverItem = null;
           mouseHoverStartMarker = false;
           mouseHoverStopMarker = false;
 
-          if (item == null) return ptivm;
-          if (item.Items == null) return ptivm;
+          if (item == null) return hoverItem;
+          if (item.Items == null) return hoverItem;
 
           double catchStart_CurItem, catchStop_CurItem, width_CurItem;
 
@@ -620,8 +610,8 @@ namespace Burst_Analyzer
 
             if (curItem.Items != null)
             {
-              ptivm = UpdateMouseHoverProjectItem(curItem, catchStart, catchStop, out mouseHoverStartMarker, out mouseHoverStopMarker);
-              if (ptivm != null) return ptivm;
+              hoverItem = UpdateMouseHoverProjectItem(curItem, catchStart, catchStop, out mouseHoverStartMarker, out mouseHoverStopMarker);
+              if (hoverItem != null) return hoverItem;
 
             }
 
