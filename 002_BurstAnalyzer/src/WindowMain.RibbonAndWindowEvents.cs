@@ -45,12 +45,12 @@ namespace Burst_Analyzer
             {
                 timetrace1_idx = project.Config.ParamFcs.AcfTimeTrace;
                 timetrace2_idx = project.Config.ParamFcs.AcfTimeTrace;
-            };
+            }
             if (ChartAuxiliary.Mode == ChartAuxModes.CCF)
             {
                 timetrace1_idx = project.Config.ParamFcs.CcfTimeTrace1;
                 timetrace2_idx = project.Config.ParamFcs.CcfTimeTrace2;
-            };
+            }
 
             if (FCS.PointsPerCascade != project.Config.ParamFcs.PointsPerCascade)
                 calcCorrAgain = true;
@@ -156,23 +156,23 @@ namespace Burst_Analyzer
 
         private void UpdateSpecialCharts(ProjectTreeItemViewModel pi)
         {
-            bool acf_f=false, ccf_f=false;
-            string sFcsName = string.Empty;
+            bool updateAcf=false, updateCcf=false;
+            string fcsModelName = string.Empty;
 
             if (pi is ProjectRangeViewModel)
             {
                 if (ChartAuxiliary.Mode == ChartAuxModes.ACF & project.Config.ParamFcs.AutoUpdateChart)
-                    acf_f = true;
+                    updateAcf = true;
                 if (ChartAuxiliary.Mode == ChartAuxModes.CCF & project.Config.ParamFcs.AutoUpdateChart)
-                    ccf_f = true;
+                    updateCcf = true;
 
                 if (ChartAuxiliary.Mode == ChartAuxModes.ACF | ChartAuxiliary.Mode == ChartAuxModes.CCF)
                 {
-                    foreach (var ppvm in ((ProjectRangeViewModel)pi).PropItems.Values)
+                    foreach (var propItem in ((ProjectRangeViewModel)pi).PropItems.Values)
                     {
-                        if (ppvm.Group == (EnumPropSet.ACF).ToString() | ppvm.Group == (EnumPropSet.CCF).ToString())
+                        if (propItem.Group == (EnumPropSet.ACF).ToString() | propItem.Group == (EnumPropSet.CCF).ToString())
                         {
-                            sFcsName = ppvm.Name;
+                            fcsModelName = propItem.Name;
                             break;
                         }
 
@@ -180,35 +180,35 @@ namespace Burst_Analyzer
 
                 }
             }
-            if (sFcsName == string.Empty)
+            if (fcsModelName == string.Empty)
             {
                 var cvs = System.Windows.Data.CollectionViewSource.GetDefaultView(rcbFitFuncList.ItemsSource);
-                sFcsName = ((FitFunc)cvs.CurrentItem).Name;
+                fcsModelName = ((FitFunc)cvs.CurrentItem).Name;
             }
             if (!specialChartsLocked && project.SelectedItem is ProjectRangeViewModel)
                 sbiAuxChartLocked.Text = string.Format("{0} {1} ms ({2} ms)", project.SelectedItem.Name, ((ProjectRangeViewModel)project.SelectedItem).Start, ((ProjectRangeViewModel)project.SelectedItem).Width);
             else
                 sbiAuxChartLocked.Text = "";
 
-            if (ChartAuxiliary.Mode == ChartAuxModes.AuxiliaryFunction | acf_f | ccf_f)
+            if (ChartAuxiliary.Mode == ChartAuxModes.AuxiliaryFunction | updateAcf | updateCcf)
                 chartPlotterAuxiliary_Header.Content = sbiAuxChartLocked.Text;
 
             if (ChartAuxiliary.SynchedWithMainChart | specialChartsLocked | (project.SelectedItem as ProjectBurstViewModel == null))
                 chartPlotterAuxiliary.CentralGrid.Background = Brushes.White;
             else
             {
-                if (acf_f | ccf_f)
+                if (updateAcf | updateCcf)
                     chartPlotterAuxiliary.CentralGrid.Background = new SolidColorBrush(Color.FromArgb(255, 254, 254, 239));
             }
             FitFunc selectedFitFunc;
-            if (acf_f | ccf_f)
+            if (updateAcf | updateCcf)
             {
-                if (acf_f)
+                if (updateAcf)
                     FCS = CalcFcsCurve(((ProjectRangeViewModel)pi).Start, 
                         ((ProjectRangeViewModel)pi).Width, 
                         project.Config.ParamFcs.AcfTimeTrace, 
                         project.Config.ParamFcs.AcfTimeTrace);
-                if (ccf_f)
+                if (updateCcf)
                     FCS = CalcFcsCurve(((ProjectRangeViewModel)pi).Start, 
                         ((ProjectRangeViewModel)pi).Width, 
                         project.Config.ParamFcs.CcfTimeTrace1, 
@@ -216,17 +216,17 @@ namespace Burst_Analyzer
 
                 selectedFitFunc = null;
 
-                foreach (FitFunc ff2 in config.CurveFitting.FitFuncList)
+                foreach (FitFunc fitFunc in config.CurveFitting.FitFuncList)
                 {
-                    if (ff2.Name == sFcsName)
+                    if (fitFunc.Name == fcsModelName)
                     {
-                        selectedFitFunc = ff2;
+                        selectedFitFunc = fitFunc;
                         break;
                     }
                 }
                 if (selectedFitFunc == null)
                 {
-                    MessageBox.Show("The FCS model " + sFcsName + " is not in the Library.\nPlease add the model manually.", "Burst Analyzer", MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show("The FCS model " + fcsModelName + " is not in the Library.\nPlease add the model manually.", "Burst Analyzer", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
                 var cvs = System.Windows.Data.CollectionViewSource.GetDefaultView(rcbFitFuncList.ItemsSource);
@@ -250,8 +250,7 @@ namespace Burst_Analyzer
             {
                 if (project != null)
                 {
-                    var x = project.Config.AuxFuncList.Items[0];
-                    popupAuxFunc.DataContext = x;
+                    popupAuxFunc.DataContext = project.Config.AuxFuncList.Items[0];
                 }
                 popupAuxFunc.IsOpen = ((Expander)sender).IsExpanded;
                 UpdateChartAuxiliary(sender);
@@ -314,7 +313,7 @@ namespace Burst_Analyzer
             gridProjectAndMore.RowDefinitions[2].Height = GridLength.Auto;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void ShowHistograms_Click(object sender, RoutedEventArgs e)
         {
             var control = toggleHistogram.Content as ContentControl;
             if (control == null)
@@ -352,8 +351,7 @@ namespace Burst_Analyzer
             var tb = sender as RibbonTextBox;
             if (tb != null)
             {
-                var prop = RibbonTextBox.TextProperty;
-                var bexp = tb.GetBindingExpression(prop);
+                var bexp = tb.GetBindingExpression(RibbonTextBox.TextProperty);
                 if (bexp != null)
                 {
                     bexp.UpdateSource();
@@ -369,20 +367,20 @@ namespace Burst_Analyzer
 
         private void Ribbon_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            var r = sender as Ribbon;
-            if (r != null)
+            var ribbon = sender as Ribbon;
+            if (ribbon != null)
             {
-                RibbonTab rt = (RibbonTab)r.SelectedItem;
+                RibbonTab selectedTab = (RibbonTab)ribbon.SelectedItem;
 
 
-                if (rt != null)
+                if (selectedTab != null)
                 {
-                    if ((string)rt.Header == "Start")
+                    if ((string)selectedTab.Header == "Start")
                     {
                         previousAuxMode = ChartAuxiliary.Mode;
                         ChartAuxiliary.Mode = ChartAuxModes.AuxiliaryFunction;
                     }
-                    else if ((string)rt.Header == "FCS")
+                    else if ((string)selectedTab.Header == "FCS")
                     {
                         if (previousAuxMode == ChartAuxModes.AuxiliaryFunction)
                             ChartAuxiliary.Mode = ChartAuxModes.ACF;
