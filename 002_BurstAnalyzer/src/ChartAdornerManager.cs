@@ -84,7 +84,7 @@ namespace Burst_Analyzer
             pi.charts = new List<VerticalRange>();
             foreach (Plotter plotter in plotterList)
             {
-                VerticalRange adorner = CreateRangeAdorner((ProjectRangeViewModel)burst);
+                VerticalRange adorner = CreateRangeAdorner(burst);
                 adorner.AddToPlotter(plotter);
                 adorner.Value2 += burst.Width;
                 pi.charts.Add(adorner);
@@ -135,7 +135,7 @@ namespace Burst_Analyzer
             pi.charts = new List<VerticalRange>();
             foreach (Plotter plotter in plotterList)
             {
-                VerticalRange adorner = CreateRangeAdorner((ProjectRangeViewModel)step);
+                VerticalRange adorner = CreateRangeAdorner(step);
                 adorner.AddToPlotter(plotter);
                 adorner.Value2 += step.Width;
                 pi.charts.Add(adorner);
@@ -272,14 +272,14 @@ namespace Burst_Analyzer
 
         void AddBranch(IEnumerable<ProjectTreeItemViewModel> items)
         {
-            foreach (ProjectTreeItemViewModel i in items)
+            foreach (ProjectTreeItemViewModel item in items)
             {
-                if (i is ProjectBurstViewModel)
-                    AddBurst(i as ProjectBurstViewModel);
-                if (i is ProjectStepViewModel)
-                    AddStep(i as ProjectStepViewModel);
-                if (i.Items != null)
-                    AddBranch(i.Items);
+                if (item is ProjectBurstViewModel)
+                    AddBurst(item as ProjectBurstViewModel);
+                if (item is ProjectStepViewModel)
+                    AddStep(item as ProjectStepViewModel);
+                if (item.Items != null)
+                    AddBranch(item.Items);
             }
         }
 
@@ -320,37 +320,37 @@ namespace Burst_Analyzer
 
         VerticalRange CreateRangeAdorner(ProjectRangeViewModel range)
         {
-            VerticalRange ve = new VerticalRange();
-            ve.Value1 = range.Start;
-            ve.Value2 = range.Start;
+            VerticalRange adorner = new VerticalRange();
+            adorner.Value1 = range.Start;
+            adorner.Value2 = range.Start;
 
             if (range is ProjectBurstViewModel)
             {
-                ve.Fill = new SolidColorBrush(ColorBurstFillInactive);
-                ve.Stroke = new SolidColorBrush(ColorBurstBorderInactive);
+                adorner.Fill = new SolidColorBrush(ColorBurstFillInactive);
+                adorner.Stroke = new SolidColorBrush(ColorBurstBorderInactive);
             }
             if (range is ProjectStepViewModel)
             {
-                ve.Fill = new SolidColorBrush(ColorStepFillInactive);
-                ve.Stroke = new SolidColorBrush(ColorStepBorderInactive);
+                adorner.Fill = new SolidColorBrush(ColorStepFillInactive);
+                adorner.Stroke = new SolidColorBrush(ColorStepBorderInactive);
             }
-            ve.Opacity = 1.0;
+            adorner.Opacity = 1.0;
 
-            return ve;
+            return adorner;
         }
 
         VerticalRange CreateSelectionAdorner(double start_ms, double stop_ms)
         {
-            VerticalRange ve = new VerticalRange();
-            ve.Value1 = start_ms;
-            ve.Value2 = stop_ms;
+            VerticalRange adorner = new VerticalRange();
+            adorner.Value1 = start_ms;
+            adorner.Value2 = stop_ms;
 
-            ve.Fill = new SolidColorBrush(ColorSelectionFill);
-            ve.Stroke = new SolidColorBrush(ColorSelectionBorder);
+            adorner.Fill = new SolidColorBrush(ColorSelectionFill);
+            adorner.Stroke = new SolidColorBrush(ColorSelectionBorder);
 
-            ve.Opacity = 1.0;
+            adorner.Opacity = 1.0;
 
-            return ve;
+            return adorner;
         }
     }
 }
