@@ -257,7 +257,7 @@ namespace Burst_Analyzer
                 }
             }
 
-            spcDataFile = new ClassSpcFile(_currentFile.FileName, 16, 4);
+            spcDataFile = new ClassSpcFile(_currentFile.FileName, Const.RouterChannelMax, Const.TimeTraceCountMax);
 
             // General proceedings
             _currentFile.ErrorText = spcDataFile.ErrorText;
@@ -600,8 +600,7 @@ namespace Burst_Analyzer
         {
             var paramList = new List<string>();
 
-            const int MaxIntensityParams = 4;
-            for (int i = 0; i < MaxIntensityParams; i++)
+            for (int i = 0; i < Const.TimeTraceCountMax; i++)
             {
                 var param = "I" + (i + 1);
                 if (functionString.Contains(param))

@@ -458,12 +458,12 @@ namespace Burst_Analyzer
                     overviewResizeMode = AdornerResizeMode.Move;
                 }
 
-                if (p.X >= p_time1.X - 8 & p.X < p_time1.X)
+                if (p.X >= p_time1.X - Const.MouseCatchHalfWidth & p.X < p_time1.X)
                 {
                     overviewResizeMode = AdornerResizeMode.ResizeLeft;
                 }
 
-                if (p.X > p_time2.X & p.X <= p_time2.X + 8)
+                if (p.X > p_time2.X & p.X <= p_time2.X + Const.MouseCatchHalfWidth)
                 {
                     overviewResizeMode = AdornerResizeMode.ResizeRight;
                 }
@@ -496,8 +496,8 @@ namespace Burst_Analyzer
             sbiXpos.Content = "x: " + (chartXPosBin * project.Config.TimeBin_ms).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " ms";
 
 
-            Point pStart = new Point(p.X-8, p.Y);
-            Point pStop = new Point(p.X+8, p.Y);
+            Point pStart = new Point(p.X-Const.MouseCatchHalfWidth, p.Y);
+            Point pStop = new Point(p.X+Const.MouseCatchHalfWidth, p.Y);
             Point p2Start = pStart.ScreenToData(chartPlotterMain.Viewport.Transform);
             Point p2Stop = pStop.ScreenToData(chartPlotterMain.Viewport.Transform);
 
@@ -513,8 +513,8 @@ namespace Burst_Analyzer
             sbiXpos.Content = "x: " + (chartXPosBin * project.Config.TimeBin_ms).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " ms";
 
 
-            Point pStart = new Point(p.X - 8, p.Y);
-            Point pStop = new Point(p.X + 8, p.Y);
+            Point pStart = new Point(p.X - Const.MouseCatchHalfWidth, p.Y);
+            Point pStop = new Point(p.X + Const.MouseCatchHalfWidth, p.Y);
             Point p2Start = pStart.ScreenToData(chartPlotterAuxiliary.Viewport.Transform);
             Point p2Stop = pStop.ScreenToData(chartPlotterAuxiliary.Viewport.Transform);
 
