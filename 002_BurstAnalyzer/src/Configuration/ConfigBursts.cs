@@ -63,7 +63,7 @@ namespace Burst_Analyzer.Configuration
         /// </summary>
         public void InitStandard()
         {
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < Const.TimeTraceCountMax; i++)
             {
                 this.MinLevel.Items.Add(new MultiLevelItem());
                 this.FlankLevel.Items.Add(new MultiLevelItem());

@@ -22,11 +22,11 @@ namespace Burst_Analyzer.Configuration
             Offset.Clear();
             Scale.Clear();
             Crosstalk.Clear();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < Const.TimeTraceCountMax; i++)
             {
                 Offset.Add(0.0);
                 Scale.Add(1.0);
-                for (int j = 0; j < 4; j++)
+                for (int j = 0; j < Const.TimeTraceCountMax; j++)
                 {
                     Crosstalk.Add(0.0);
                 }

@@ -14,7 +14,7 @@ namespace Burst_Analyzer.Configuration
         public void InitStandard()
         {
             items.Clear();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < Const.TimeTraceCountMax; i++)
             {
                 items.Add(new LifetimeCorrectionDef());
             }

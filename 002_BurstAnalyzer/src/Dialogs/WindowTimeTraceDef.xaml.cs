@@ -50,7 +50,7 @@ namespace Burst_Analyzer.Dialogs
             InitializeComponent();
 
             ContextMenu cm = (ContextMenu)tvTimeTraceList.FindResource("cmRouter");
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < Const.RouterChannelMax; i++)
             {
                 int idx = -1;
                 if (routerInfo != null)

@@ -28,7 +28,7 @@ namespace Burst_Analyzer.Utilities
         /// <param name="source">Time Trace definition (List of time Traces with every router)</param>
         public CompleteRouterList(BindingList<TimeTraceDef> source, double binWidth_ns, int binCount)
         {
-            completeRouterList = new List<List<TimeTraceWrapperItem>>(16);
+            completeRouterList = new List<List<TimeTraceWrapperItem>>(Const.RouterChannelMax);
             CreateCompleteRouterList(source, binWidth_ns, binCount);
         }
 
@@ -53,7 +53,7 @@ namespace Burst_Analyzer.Utilities
         private void CreateCompleteRouterList(BindingList<TimeTraceDef> timeTraces, double binWidth_ns, int binCount)
         {
             completeRouterList.Clear();
-            for (int i = 0; i < 16; i++) //every router
+            for (int i = 0; i < Const.RouterChannelMax; i++) //every router
             {
                 completeRouterList.Add(new List<TimeTraceWrapperItem>());
             }

@@ -190,7 +190,7 @@ namespace Burst_Analyzer.Utilities {
         swapResults = true;
         double sum = 0.0;
         double threshold = 0.0;
-        for (int i = 0; i < 4; i++) {
+        for (int i = 0; i < Const.TimeTraceCountMax; i++) {
           if (photonHandling.TimeTracesY[i] != null && multiLevel.Items[i].Enabled) {
             swapResults = false;
             sum += dataValues[i];
@@ -220,7 +220,7 @@ namespace Burst_Analyzer.Utilities {
           result = false;
         }
         swapResults = true;
-        for (int i = 0; i < 4; i++) {
+        for (int i = 0; i < Const.TimeTraceCountMax; i++) {
           if (photonHandling.TimeTracesY[i] != null && multiLevel.Items[i].Enabled) {
             swapResults = false;
             if (bigger) {

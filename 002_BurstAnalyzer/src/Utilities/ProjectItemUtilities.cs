@@ -50,7 +50,7 @@ namespace Burst_Analyzer.Utilities
 
         public void SetFile( string filename )
             {
-            dataFile = new ClassSpcFile( filename, 16, Const.TimeTraceCountMax );
+            dataFile = new ClassSpcFile( filename, Const.RouterChannelMax, Const.TimeTraceCountMax );
             photonHandling = null;
             if ( !dataFile.AreIndexFilesCreated() )
                 throw new FileLoadException( "Index file is not yet created!", filename );
