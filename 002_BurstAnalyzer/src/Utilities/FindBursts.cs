@@ -36,9 +36,9 @@ namespace Burst_Analyzer.Utilities {
       bool result;
       int i, j, k, bin_start, bin_stop;
       double[] dataValues;
-      double[] dataValues2 = new double[photonHandling.TimeTracesCount];
+      double[] burstValues = new double[photonHandling.TimeTracesCount];
       int[] numberPeak = new int[photonHandling.TimeTracesCount];
-      TimetraceRange Bursts_i;
+      TimetraceRange burst;
 
       ReportProgress(0, "init...");
 
@@ -48,8 +48,8 @@ namespace Burst_Analyzer.Utilities {
           return;
         }
         if ((i % (int)(500 / photonHandling.TimeBin_ms)) == 0) {
-          int _p = (int)((i * photonHandling.TimeBin_ms) / dataFile.IdxFileMaxX_ms * 100);
-          ReportProgress(_p, Bursts.Count + " Burst(s) found... (" + _p + "%)");
+          int percent = (int)((i * photonHandling.TimeBin_ms) / dataFile.IdxFileMaxX_ms * 100);
+          ReportProgress(percent, Bursts.Count + " Burst(s) found... (" + percent + "%)");
         }
 
         dataValues = dataFile.GetTimetraceBin(photonHandling, i, 0, ref this.startTime_ms, ref this.stopTime_ms,
@@ -100,40 +100,40 @@ namespace Burst_Analyzer.Utilities {
           if ((j * photonHandling.TimeBin_ms >= paramBurst.MinWidth) &&
             (j * photonHandling.TimeBin_ms <= paramBurst.MaxWidth)) {
             for (i = 0; i < photonHandling.TimeTracesCount; i++) {
-              dataValues2[i] = 0.0;
+              burstValues[i] = 0.0;
             } // for
             k = bin_start;
             while (k < bin_stop) {
               dataValues = dataFile.GetTimetraceBin(photonHandling, k, 1, ref this.startTime_ms, ref this.stopTime_ms,
                 paramTimeTraces, paramNoiseCorrection);
               for (i = 0; i < photonHandling.TimeTracesCount; i++) {
-                dataValues2[i] += dataValues[i];
+                burstValues[i] += dataValues[i];
               } // for
               k++;
             } // while
             result = true;
 
             if (result) {
-              result = CheckMultiLevel(true, dataValues2, paramBurst.PhotMin, true, true);
+              result = CheckMultiLevel(true, burstValues, paramBurst.PhotMin, true, true);
             }
             if (result) {
-              result = CheckMultiLevel(true, dataValues2, paramBurst.PhotMax, false, true);
+              result = CheckMultiLevel(true, burstValues, paramBurst.PhotMax, false, true);
             }
 
             for (i = 0; i < photonHandling.TimeTracesCount; i++) {
-              dataValues2[i] /= (j * photonHandling.TimeBin_ms);
+              burstValues[i] /= (j * photonHandling.TimeBin_ms);
             } // for
 
             if (result) {
-              result = CheckMultiLevel(true, dataValues2, paramBurst.AvgMin, true, true);
+              result = CheckMultiLevel(true, burstValues, paramBurst.AvgMin, true, true);
             }
             if (result) {
-              result = CheckMultiLevel(true, dataValues2, paramBurst.AvgMax, false, true);
+              result = CheckMultiLevel(true, burstValues, paramBurst.AvgMax, false, true);
             }
 
             if (result) {
               for (i = 0; i < photonHandling.TimeTracesCount; i++) {
-                dataValues2[i] = 0.0;
+                burstValues[i] = 0.0;
                 numberPeak[i] = 0;
               } // for
               k = bin_start;
@@ -147,8 +147,8 @@ namespace Burst_Analyzer.Utilities {
                   if (paramBurst.PeakLevel.Items[i].Enabled) {
                     if (dataValues[i] >= paramBurst.PeakLevel.Items[i].Level) {
                       numberPeak[i]++;
-                      if (numberPeak[i] > dataValues2[i]) {
-                        dataValues2[i] = numberPeak[i];
+                      if (numberPeak[i] > burstValues[i]) {
+                        burstValues[i] = numberPeak[i];
                       }
                     } else {
                       numberPeak[i] = 0;
@@ -158,18 +158,18 @@ namespace Burst_Analyzer.Utilities {
                 k++;
               } // while
               for (i = 0; i < dataValues.Length; i++) {
-                dataValues2[i] *= (photonHandling.TimeBin_ms);
+                burstValues[i] *= (photonHandling.TimeBin_ms);
               }
-              result = CheckMultiLevel(true, dataValues2, paramBurst.PeakWidth, false, true);
+              result = CheckMultiLevel(true, burstValues, paramBurst.PeakWidth, false, true);
             }
 
             if (result) {
               bin_start = Math.Max(0, bin_start - 1);
               j = (bin_stop - bin_start);
-              Bursts_i.Start_ms = bin_start * photonHandling.TimeBin_ms;
-              Bursts_i.Width_ms = j * photonHandling.TimeBin_ms;
-              Bursts_i.Filename = dataFile.FilenameSet;
-              Bursts.Add(Bursts_i);
+              burst.Start_ms = bin_start * photonHandling.TimeBin_ms;
+              burst.Width_ms = j * photonHandling.TimeBin_ms;
+              burst.Filename = dataFile.FilenameSet;
+              Bursts.Add(burst);
             } // if
           } // if
           i = bin_stop;
@@ -184,15 +184,15 @@ namespace Burst_Analyzer.Utilities {
 
     private bool CheckMultiLevel(bool initRes, double[] dataValues, Configuration.MultiLevel multiLevel,
       bool bigger, bool includeEqual) {
-      bool result, result2, swapResults;
+      bool result, levelResult, noLevelEnabled;
 
       if (multiLevel.Logic == Configuration.BoolAusw.Sum) {
-        swapResults = true;
+        noLevelEnabled = true;
         double sum = 0.0;
         double threshold = 0.0;
         for (int i = 0; i < Const.TimeTraceCountMax; i++) {
           if (photonHandling.TimeTracesY[i] != null && multiLevel.Items[i].Enabled) {
-            swapResults = false;
+            noLevelEnabled = false;
             sum += dataValues[i];
             threshold += multiLevel.Items[i].Level;
           }
@@ -210,7 +210,7 @@ namespace Burst_Analyzer.Utilities {
             result = (sum < threshold);
           }
         }
-        if (swapResults) {
+        if (noLevelEnabled) {
           result = false;
         }
       } else {
@@ -219,33 +219,33 @@ namespace Burst_Analyzer.Utilities {
         } else {
           result = false;
         }
-        swapResults = true;
+        noLevelEnabled = true;
         for (int i = 0; i < Const.TimeTraceCountMax; i++) {
           if (photonHandling.TimeTracesY[i] != null && multiLevel.Items[i].Enabled) {
-            swapResults = false;
+            noLevelEnabled = false;
             if (bigger) {
               if (includeEqual) {
-                result2 = (dataValues[i] >= multiLevel.Items[i].Level);
+                levelResult = (dataValues[i] >= multiLevel.Items[i].Level);
               } else {
-                result2 = (dataValues[i] > multiLevel.Items[i].Level);
+                levelResult = (dataValues[i] > multiLevel.Items[i].Level);
               }
             } else {
               if (includeEqual) {
-                result2 = (dataValues[i] <= multiLevel.Items[i].Level);
+                levelResult = (dataValues[i] <= multiLevel.Items[i].Level);
               } else {
-                result2 = (dataValues[i] < multiLevel.Items[i].Level);
+                levelResult = (dataValues[i] < multiLevel.Items[i].Level);
               } // inner if not equal
             } // outer if bigger
             if (multiLevel.Logic == Configuration.BoolAusw.And) {
-              result = result && result2;
+              result = result && levelResult;
             } else {
-              result = result || result2;
+              result = result || levelResult;
             } // if-else
           } // if
         } // for
       } // if-else
 
-      if (swapResults) {
+      if (noLevelEnabled) {
         result = initRes;
       }
 
