@@ -11,9 +11,9 @@ namespace Burst_Analyzer.DataModel
 		public bool Execute(Dictionary<string, object> item)
 		{
 			object value;
-			double? nullable;
+			double? numericValue;
 
-			nullable = null;
+			numericValue = null;
 			bool check = true;
 
 			foreach (FilterCondition condition in this)
@@ -21,15 +21,14 @@ namespace Burst_Analyzer.DataModel
 				// If statement: No valid property found - skip condition
 				if (condition.PropertyName != null && condition.PropertyName != string.Empty && condition.Enabled)
 				{
-					nullable = null;
-					bool success = item.TryGetValue(condition.PropertyName, out value);
-					if (success)
+					numericValue = null;
+					if (item.TryGetValue(condition.PropertyName, out value))
 					{
-						nullable = value as double? ?? value as int?;
+						numericValue = value as double? ?? value as int?;
 					}
-					if (nullable != null)
+					if (numericValue != null)
 					{
-						if (!(nullable > condition.ThresholdMax) && !(nullable < condition.ThresholdMin))
+						if (!(numericValue > condition.ThresholdMax) && !(numericValue < condition.ThresholdMin))
 						{
 							continue;
 						}
