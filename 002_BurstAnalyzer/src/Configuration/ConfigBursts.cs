@@ -125,8 +125,7 @@ namespace Burst_Analyzer.Configuration
             // editing a group on the copy also edits the original. It also copies the
             // PropertyChanged delegate, so the copy notifies the original's subscribers. The as
             // cast cannot yield null here, because the runtime type is unchanged.
-            ConfigBursts o = MemberwiseClone() as ConfigBursts; // returns Object!
-            return o;
+            return MemberwiseClone() as ConfigBursts; // returns Object!
         }
 
         #endregion

@@ -36,8 +36,7 @@ namespace Burst_Analyzer.DataModel.Histogram
 
 		public virtual HistogramData Clone()
 		{
-			HistogramData result = (HistogramData)this.MemberwiseClone();
-			return result;
+			return (HistogramData)this.MemberwiseClone();
 		}
 	}
 }
