@@ -51,8 +51,7 @@ namespace Burst_Analyzer.Dialogs
             TextBox text = sender as TextBox;
             if (text == null) return;
 
-            string sfunc = text.Text;
-            CheckFunctionStr(sfunc);
+            CheckFunctionStr(text.Text);
         }
 
         /// <summary>
@@ -142,8 +141,7 @@ namespace Burst_Analyzer.Dialogs
             //new function  (temper for check valid)
             userFunc.AutoGenerateParamList();
 
-            string[] list = new string[userFunc.GetParamNames.Length];
-            list=userFunc.GetParamNames;
+            string[] list = userFunc.GetParamNames;
 
             //save params
             fitFunc.FitParamList.Clear();
@@ -270,14 +268,14 @@ namespace Burst_Analyzer.Dialogs
         /// </summary>
         private void image1_MouseUp(object sender, MouseEventArgs e)
         {
-            var popup = sender as Image;
-            ((ToolTip)popup.ToolTip).IsOpen = true;
+            var image = sender as Image;
+            ((ToolTip)image.ToolTip).IsOpen = true;
         }
 
         private void image1_MouseLeave(object sender, MouseEventArgs e)
         {
-            var popup = sender as Image;
-            ((ToolTip)popup.ToolTip).IsOpen = false;
+            var image = sender as Image;
+            ((ToolTip)image.ToolTip).IsOpen = false;
         }
 
         
