@@ -200,8 +200,7 @@ namespace Burst_Analyzer.CurveFit
 
             if (readyToUse)     //check if it's ready to use
             {
-                var val = type.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod | baseBindingFlags, null, classInstance, parameter);
-                return (double)val;
+                return (double)type.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod | baseBindingFlags, null, classInstance, parameter);
             }
             else
                 return double.NaN;
@@ -223,8 +222,7 @@ namespace Burst_Analyzer.CurveFit
                 if (!readyToUse)
                     PrepaireCompiledFunc();
 
-               var val = type.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod | baseBindingFlags, null, classInstance, paramValues);
-                return (double)val;
+                return (double)type.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod | baseBindingFlags, null, classInstance, paramValues);
 
         }
 
