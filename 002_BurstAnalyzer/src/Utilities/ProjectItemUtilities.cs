@@ -88,7 +88,7 @@ namespace Burst_Analyzer.Utilities
                 double rangeStop_ms = stopTime_ms;
 
                 /// Write header
-                String line = String.Format( "time [ms]" );
+                String line = "time [ms]";
                 for ( int i = 0; i < paramTimeTraces.TimeTraceList.Count; i++ )
                     {
                     if ( paramTimeTraces.TimeTraceList[i].RouterList.Count > 0 )
@@ -214,7 +214,7 @@ namespace Burst_Analyzer.Utilities
                         return;
                         }
 
-                    progressValue = (int)Math.Truncate( (double)i / (double)projectItemList.Count * 100.0 );
+                    progressValue = (int)Math.Truncate( (double)i / projectItemList.Count * 100.0 );
                     ReportProgress( progressValue, "Export " + projectItemList.Count.ToString() + " Burst(s)... (" + progressValue.ToString() + "%)" );
                     SetFile( projectItemList[i].Filename );
                     filenameBase = Path.GetDirectoryName( dataFile.FilenameSet ) +
