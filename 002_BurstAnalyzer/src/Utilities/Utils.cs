@@ -52,14 +52,14 @@ namespace Burst_Analyzer.Utilities
 
                     if (dataContext is Histogram1DViewModel)
                     {
-                        var test = dataContext as Histogram1DViewModel;
-                        if (test == null) return;
+                        var viewModel = dataContext as Histogram1DViewModel;
+                        if (viewModel == null) return;
                         var view = new Histogram1DView();
                         view.chartPlotterHistogram1D.Background = Brushes.White;
-                        view.DataContext = test;
+                        view.DataContext = viewModel;
                         // BarWidth is copied by hand, because the view's bar chart does not take
                         // it from the DataContext.
-                        view.barChart.BarWidth = test.BarWidth;
+                        view.barChart.BarWidth = viewModel.BarWidth;
                         // The entered width is scaled by this fixed factor and rounded. For
                         // example, an ImageWidth of 10 gives round(377.95) = 378
                         // device-independent units.
@@ -76,13 +76,13 @@ namespace Burst_Analyzer.Utilities
                     {
                         var view = new Histogram2DView();
                         view.chartPlotter2D.Background = Brushes.White;
-                        var test2 = dataContext as Histogram2DViewModel;
+                        var viewModel = dataContext as Histogram2DViewModel;
                         // The 2D view gets its image, axis ranges and visible rectangle from the
                         // view model one by one, rather than through DataContext.
-                        view.BackgroundImage = test2.Data;
-                        view.XAxisRange = test2.XAxisRange;
-                        view.YAxisRange = test2.YAxisRange;
-                        view.VisibleRect = test2.VisibleRect;
+                        view.BackgroundImage = viewModel.Data;
+                        view.XAxisRange = viewModel.XAxisRange;
+                        view.YAxisRange = viewModel.YAxisRange;
+                        view.VisibleRect = viewModel.VisibleRect;
                         view.chartPlotter2D.Width = System.Math.Round(37.795275590551178 * export.ImageWidth);
                         view.chartPlotter2D.Height = System.Math.Round(37.795275590551178 * export.ImageHeight);
                         window.Content = view;
@@ -134,9 +134,9 @@ namespace Burst_Analyzer.Utilities
                 // no-op, even after the user picked a file.
                 if (dataContext is Histogram1DViewModel)
                 {
-                    var test = dataContext as Histogram1DViewModel;
-                    if (test == null) return;
-                    var hData = test.Settings.HistogramData as HistogramData1D;
+                    var viewModel = dataContext as Histogram1DViewModel;
+                    if (viewModel == null) return;
+                    var hData = viewModel.Settings.HistogramData as HistogramData1D;
                     if (hData == null) return;
 
                     using (var str = new StreamWriter(sfd.FileName))
@@ -152,12 +152,11 @@ namespace Burst_Analyzer.Utilities
                 }
                 else if (dataContext is Histogram2DViewModel)
                 {
-                    var test = dataContext as Histogram2DViewModel;
-                    if (test == null) return;
-                    var hData = test.Settings.HistogramData;
+                    var viewModel = dataContext as Histogram2DViewModel;
+                    if (viewModel == null) return;
                     // The 2D text layout comes entirely from the view model's SaveAscii lines, and
                     // File.WriteAllLines overwrites the target file.
-                    File.WriteAllLines(sfd.FileName, test.SaveAscii());
+                    File.WriteAllLines(sfd.FileName, viewModel.SaveAscii());
                 }
             }
         }
