@@ -31,13 +31,13 @@ namespace Burst_Analyzer
             if (exceptionDlgCount < 4)
             {
                 string msgStr = e.Exception.Message;
-                Exception e1 = e.Exception;
+                Exception ex = e.Exception;
 
                 // Each inner exception's message is appended on its own line, outermost first.
-                while (e1.InnerException != null)
+                while (ex.InnerException != null)
                 {
-                    msgStr += "\n" + e1.InnerException.Message;
-                    e1 = e1.InnerException;
+                    msgStr += "\n" + ex.InnerException.Message;
+                    ex = ex.InnerException;
                 }
 
                 Window ownerWindow = new Window();
