@@ -18,9 +18,9 @@ namespace Burst_Analyzer.CurveFit
         public static string IdentifyKeyWords(string sfunc)
         { 
         
-            foreach(string x in KeyWords.Keys)
+            foreach(string keyWord in KeyWords.Keys)
             {
-                sfunc = Regex.Replace(sfunc, @"(?<![\w.])" + x + @"(?!\w)", KeyWords[x]);
+                sfunc = Regex.Replace(sfunc, @"(?<![\w.])" + keyWord + @"(?!\w)", KeyWords[keyWord]);
             }
             return sfunc;
         }
