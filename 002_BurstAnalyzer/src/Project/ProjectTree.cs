@@ -67,7 +67,7 @@ namespace Burst_Analyzer.Project
         public ProjectTree()
         {
             AppVersion = "Burst Analyzer 2.0.134";
-            FileVersion = 2;
+            FileVersion = CurrentVersion;
             Comment = string.Empty;
             Config = new ProjectConfig();
             Items = new List<ProjectTreeItem>();
@@ -200,8 +200,8 @@ namespace Burst_Analyzer.Project
             // included, is registered, so subclass instances are written with their type marked
             // and can be read back.
             List<Type> domTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(ProjectTreeItem).IsAssignableFrom(t)).ToList();
-            List<Type> childTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(HistogramData).IsAssignableFrom(t)).ToList();
-            domTypes.AddRange(childTypes);
+            List<Type> histogramTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(HistogramData).IsAssignableFrom(t)).ToList();
+            domTypes.AddRange(histogramTypes);
 
             XmlSerializer serializer = _serializer ?? (_serializer = new XmlSerializer(typeof(ProjectTree), domTypes.ToArray()));
             using (TextWriter writer = new StreamWriter(filename))
@@ -222,8 +222,8 @@ namespace Burst_Analyzer.Project
             // This list has to match the one in Save; otherwise derived elements in a saved file
             // cannot be mapped back to their types.
             List<Type> domTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(ProjectTreeItem).IsAssignableFrom(t)).ToList();
-            List<Type> childTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(HistogramData).IsAssignableFrom(t)).ToList();
-            domTypes.AddRange(childTypes);
+            List<Type> histogramTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(HistogramData).IsAssignableFrom(t)).ToList();
+            domTypes.AddRange(histogramTypes);
 
             XmlSerializer serializer = _serializer ?? (_serializer = new XmlSerializer(typeof(ProjectTree), domTypes.ToArray()));
 
