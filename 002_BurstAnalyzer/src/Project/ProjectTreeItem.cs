@@ -44,7 +44,7 @@ namespace Burst_Analyzer.Project
         /// the current value and then increments it, so IDs are unique and ascend in construction
         /// order within a run.
         /// </summary>
-        private static int nextID = new int();
+        private static int nextID = 0;
         private readonly int _ID;
 
 
@@ -233,7 +233,7 @@ namespace Burst_Analyzer.Project
             // ClearPropItems and SetPropItem keep the dictionary and that list in step.
             PropItems = new Dictionary<string, ProjectPropertyViewModel>();
 
-            string ID;
+            string key;
             ProjectPropertyViewModel item;
             foreach (ProjectProperty propItem in projectRange.PropItems)
             {
@@ -241,9 +241,9 @@ namespace Burst_Analyzer.Project
                 // "LifeTime", name "tau" and channel 1 give "LifeTime_tau1". SetPropItem builds
                 // the same key, so it finds these entries. If two model entries yield the same
                 // key, Dictionary.Add throws ArgumentException.
-                ID = propItem.Group + "_" + propItem.Name + propItem.Channel.ToString();
+                key = propItem.Group + "_" + propItem.Name + propItem.Channel.ToString();
                 item = new ProjectPropertyViewModel(propItem);
-                PropItems.Add(ID, item);
+                PropItems.Add(key, item);
             }
         }
 
@@ -368,9 +368,9 @@ namespace Burst_Analyzer.Project
 
                 // Each visible entry is appended after a space, in the dictionary's enumeration
                 // order. An entry that formats to empty text still adds the space.
-                foreach (ProjectPropertyViewModel propItems in PropItems.Values)
-                    if (propItems.Visible)
-                        ret += " " + propItems.ToString();
+                foreach (ProjectPropertyViewModel propItem in PropItems.Values)
+                    if (propItem.Visible)
+                        ret += " " + propItem.ToString();
                 
                 return ret;
             }
