@@ -289,13 +289,13 @@ namespace Burst_Analyzer.Project
 
 			switch(_filteredDataSet.DataSetType)
 			{
-				case 2:
+				case FilteredDataSet.DataSetTypeCode.Bursts:
 					if (treeItem is ProjectBurstViewModel)
-						filteredItem = new FilteredProjectItemViewModel((ProjectBurstViewModel)treeItem, groupInfo);
+						filteredItem = new FilteredProjectItemViewModel(treeItem, groupInfo);
 					break;
-				case 3:
+				case FilteredDataSet.DataSetTypeCode.Steps:
 					if (treeItem is ProjectStepViewModel)
-						filteredItem = new FilteredProjectItemViewModel((ProjectStepViewModel)treeItem, groupInfo);
+						filteredItem = new FilteredProjectItemViewModel(treeItem, groupInfo);
 					break;
 
 			}
@@ -384,14 +384,14 @@ namespace Burst_Analyzer.Project
         internal void RefreshViewColumns()
         {
             View.ItemProperties.Clear();
-            foreach (var pr in PropColumns)
+            foreach (var columnName in PropColumns)
             { 
                 View.ItemProperties.Add(new DataGridItemProperty
                 {
                     ValuePath = ".",
-                    Name = pr,
+                    Name = columnName,
                     Converter = new Converter.ColumnValueSelector(),
-                    ConverterParameter = pr,
+                    ConverterParameter = columnName,
                     DataType = typeof(object),
                     IsReadOnly = true
                 });
