@@ -126,12 +126,12 @@ namespace Burst_Analyzer.Project
         {
             try
             {
-                XmlSerializer reader = new XmlSerializer(typeof(Burst_Analyzer.Project.ProjectTreeVersion));
+                XmlSerializer serializer = new XmlSerializer(typeof(Burst_Analyzer.Project.ProjectTreeVersion));
                 ProjectTreeVersion data = null;
 
-                using (TextReader xml = new StreamReader(filename))
+                using (TextReader reader = new StreamReader(filename))
                 {
-                    data = (ProjectTreeVersion)reader.Deserialize(xml);
+                    data = (ProjectTreeVersion)serializer.Deserialize(reader);
                 }
 
                 return data.FileVersion;
