@@ -197,11 +197,11 @@ namespace Burst_Analyzer.Project.Controls
         {
             TabItem item = null;
             // Find the container
-            foreach (TabItem item2 in Items)
+            foreach (TabItem tabItem in Items)
             {
-                if (item2.DataContext == view)
+                if (tabItem.DataContext == view)
                 {
-                    item = item2;
+                    item = tabItem;
                     break;
                 }
             }
