@@ -106,9 +106,9 @@ namespace Burst_Analyzer.Project
             }
         }
 
-		string GenerateKey(ProjectPropertyViewModel pg)
+		string GenerateKey(ProjectPropertyViewModel prop)
 		{
-            return String.Format("{0}.{1}{2}", pg.Group, pg.Name, pg.Channel + 1);
+            return String.Format("{0}.{1}{2}", prop.Group, prop.Name, prop.Channel + 1);
 		}
 	}
 }
