@@ -338,7 +338,7 @@ namespace Burst_Analyzer
             string setupString = string.Empty;
             byte[] aRawData1 = new byte[aRawData.setup_length];
             s.Seek(aRawData.setup_offs, SeekOrigin.Begin);
-            s.Read(aRawData1, 0, (int)aRawData.setup_length);
+            s.Read(aRawData1, 0, aRawData.setup_length);
 
             for (int i = 0; i < aRawData.setup_length; i++)
             {
@@ -899,7 +899,7 @@ namespace Burst_Analyzer
             if (readBytes)
             {
                 aPhoton.MacroTime_ticks = MTOVs * MTOV_ticks + aDataItem.MT;
-                aPhoton.MicroTime_ticks = ((sysParams.AdcResol - 1) - (int)aDataItem.ADC);
+                aPhoton.MicroTime_ticks = ((sysParams.AdcResol - 1) - aDataItem.ADC);
                 aPhoton.RouterChannel = aDataItem.R;
             }
             return readBytes;
@@ -1312,7 +1312,7 @@ namespace Burst_Analyzer
                 {
                     fileVers = br.ReadInt32();
                 }
-                if (fileVers == 2)
+                if (fileVers == Const.SpcIndexFileVersion)
                 {
                     long fileTimestamp = br.ReadInt64();
                     if (File.GetLastWriteTimeUtc(filenameSet).ToFileTimeUtc() != fileTimestamp)
@@ -1323,7 +1323,7 @@ namespace Burst_Analyzer
                 br.Close();
             }
 
-            return fileVers == 2;
+            return fileVers == Const.SpcIndexFileVersion;
         }//end of CheckIndexUpdateState
 
         public void CreateIndexFiles()
@@ -1345,7 +1345,7 @@ namespace Burst_Analyzer
 
             for(int iModule=0; iModule < listFilenameIdx.Count;iModule++)
             { 
-                fileVers = 2;
+                fileVers = Const.SpcIndexFileVersion;
                 timestampSPC = 0;
                 idxPackageItemCount = 1024;
                 gaps = 0;
@@ -1377,7 +1377,7 @@ namespace Burst_Analyzer
                 actSpcIdxItem.absTimeMTTicks = 0;
 
                 List<IndexFileRouterChannel> listIdxFileSpcRout=new List<IndexFileRouterChannel>();
-                {int _i=0;while(_i<16 ){listIdxFileSpcRout.Add(new IndexFileRouterChannel(_i++,this.sysParams.AdcResol));};}
+                for (int iRouter = 0; iRouter < Const.RouterChannelMax; iRouter++) listIdxFileSpcRout.Add(new IndexFileRouterChannel(iRouter, this.sysParams.AdcResol));
 
                 do
                 {
