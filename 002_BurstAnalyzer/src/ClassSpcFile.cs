@@ -1466,7 +1466,7 @@ namespace Burst_Analyzer
         public void ReadIndexFiles()
         {
             indexFiles.Clear();
-            bool row_found;
+            bool isNewRouter;
 
             for (int iFileIdx = 0; iFileIdx < listFilenameIdx.Count;iFileIdx++)
             {
@@ -1568,19 +1568,19 @@ namespace Burst_Analyzer
                 //list of all routers (as the set setting)
                 for(int iRouter=0; iRouter < indexFile.listRouterChannel.Count; iRouter++)
                 {
-                    row_found = true;
+                    isNewRouter = true;
                     for(int i_temp=0; i_temp<listRouterChannel.Count; i_temp++)
                     {
                         if(listRouterChannel[i_temp].RouterChannel==indexFile.listRouterChannel[iRouter].RouterChannel)
                         {
-                            row_found=false;
+                            isNewRouter=false;
                             for(int i_Hist=0; i_Hist < indexFile.listRouterChannel[iRouter].MicroTimeHist.Length; i_Hist++)
                             {
                                 listRouterChannel[i_temp].MicroTimeHist[i_Hist]= indexFile.listRouterChannel[iRouter].MicroTimeHist[i_Hist];
                             }
                         }
                     }
-                    if(row_found)
+                    if(isNewRouter)
                     {
                         listRouterChannel.Add(new IndexFileRouterChannel(indexFile.listRouterChannel[iRouter].RouterChannel ,indexFile.listRouterChannel[iRouter].MicroTimeHist.Length));
                         int newIdx=listRouterChannel.Count-1;
@@ -1636,23 +1636,23 @@ namespace Burst_Analyzer
         {
             SpcIndexItem spcIndexItem;
             long gaps;
-            int fillRowCnt,calcRowCnt;
+            int idxBegin,idxEnd;
             bool updated = false;
             for (int iFileIdx = 0; iFileIdx < indexFiles.Count; iFileIdx++)
             {
                 gaps = 0;
-                fillRowCnt = 0;
-                calcRowCnt = 0;
+                idxBegin = 0;
+                idxEnd = 0;
 
                 for (int i = 0; i < indexFiles[iFileIdx].itemsCount; i++)
                 {
-                    if (indexCharts[iFileIdx].IdxFileX[i] < startTime_ms) fillRowCnt = i;
+                    if (indexCharts[iFileIdx].IdxFileX[i] < startTime_ms) idxBegin = i;
                     if (indexCharts[iFileIdx].IdxFileX[i] > stopTime_ms) break;
-                    calcRowCnt = i;
+                    idxEnd = i;
                 }
                 
                 PhotonStream photonStream = listPhotons[iFileIdx];
-                if (UpdateIdxParam(fillRowCnt, calcRowCnt, indexFiles[iFileIdx], out spcIndexItem, out photonStream.Count))
+                if (UpdateIdxParam(idxBegin, idxEnd, indexFiles[iFileIdx], out spcIndexItem, out photonStream.Count))
                 {
                     updated = true;
                     photonStream.Photons = new Photon[photonStream.Count];
