@@ -144,7 +144,7 @@ namespace Burst_Analyzer.FCS
         public ClassFCS(int noOfBinsPerCascade, double taumin_ms, double taumax_ms, double timebase_us, double avgphotrate)
         {
             binsPerCasc = noOfBinsPerCascade;
-            int temp = (int)Math.Round(Math.Log((double)200000000) / Math.Log((double)2), 0);
+            int cascadeCapacity = (int)Math.Round(Math.Log(200000000) / Math.Log(2), 0);
             tmin1 = 0;
             tmin2 = 0;
             tmax1 = 0;
@@ -154,7 +154,7 @@ namespace Burst_Analyzer.FCS
             debug1 = 0;
             debug2 = 0;
 
-            bintree = new List<BinTreeCascade>(temp);
+            bintree = new List<BinTreeCascade>(cascadeCapacity);
             
             photfifo = new Queue<long>();
             photfifo.Enqueue(0);
