@@ -356,7 +356,7 @@ namespace Burst_Analyzer
             if (FCS.TimeLength_s > 0) { 
               rate = (FCS.NumberOfPhotons1 + FCS.NumberOfPhotons2) / FCS.TimeLength_s;
             }
-            sbiFcsProps.Text = string.Format(System.Globalization.CultureInfo.InvariantCulture, "FCS: <I>={0:F1} cts/ms (CPU: {1:F1} s #photons: {2} [#{3}/{4}])", rate * 0.001, FCS.CpuTime.TotalSeconds, FCS.NumberOfPhotons1 + FCS.NumberOfPhotons2, FCS.debug1, FCS.debug2);
+            sbiFcsProps.Text = string.Format(System.Globalization.CultureInfo.InvariantCulture, "FCS: <I>={0:F1} cts/ms (CPU: {1:F1} s #photons: {2} [#{3}/{4}])", rate * 0.001, FCS.CpuTime.TotalSeconds, FCS.NumberOfPhotons1 + FCS.NumberOfPhotons2, FCS.DebugMaxPhotonsPerBin, FCS.DebugCascadeWeld);
         }
 
         #region MouseMove+Resize for FCS-Series

@@ -86,8 +86,8 @@ namespace Burst_Analyzer.FCS
         /// <summary>
         /// Debugging
         /// </summary>
-        public int debug1 { get; private set; }
-        public int debug2 { get; private set; }
+        public int DebugMaxPhotonsPerBin { get; private set; }
+        public int DebugCascadeWeld { get; private set; }
 
         /// <summary>
         /// Var: weighting parameter for bin tree calculations, determines cascade of binning parameters
@@ -151,8 +151,8 @@ namespace Burst_Analyzer.FCS
             tmax2 = 0;
             N1 = 0;
             N2 = 0;
-            debug1 = 0;
-            debug2 = 0;
+            DebugMaxPhotonsPerBin = 0;
+            DebugCascadeWeld = 0;
 
             bintree = new List<BinTreeCascade>(cascadeCapacity);
             
@@ -170,7 +170,7 @@ namespace Burst_Analyzer.FCS
             cascWeld = (int)Math.Round(Math.Log(1 / avgphotrate / timeBase_ms) / Math.Log(2), 0);
             if (cascWeld < 1) {cascWeld = 1;}
             if (cascWeld > 20) {cascWeld = 20;}
-            debug2 = cascWeld;
+            DebugCascadeWeld = cascWeld;
             bintree.Add(new BinTreeCascade(binsPerCasc, (1 << cascWeld)));
             tbintree = 0;
             for (int i = 0; i < binsPerCasc * bintree[0].width / 2; i++)
@@ -237,7 +237,7 @@ namespace Burst_Analyzer.FCS
                 temp = tnew - tbintree;
                 temp = temp / bintree[0].width;
                 tbintree = tbintree + temp * bintree[0].width;
-                if (newbin1 > debug1) { debug1 = newbin1; }
+                if (newbin1 > DebugMaxPhotonsPerBin) { DebugMaxPhotonsPerBin = newbin1; }
 
                 UpdateBinTreeAcf(newbin1);
                 newbin1 = 0;
@@ -267,7 +267,7 @@ namespace Burst_Analyzer.FCS
                 temp = tnew - tbintree;
                 temp = temp / bintree[0].width;
                 tbintree = tbintree + temp * bintree[0].width;
-                if (newbin1 > debug1) { debug1 = newbin1; }
+                if (newbin1 > DebugMaxPhotonsPerBin) { DebugMaxPhotonsPerBin = newbin1; }
 
                 UpdateBinTreeCcf(newbin1, newbin2);
                 newbin1 = 0;
@@ -297,7 +297,7 @@ namespace Burst_Analyzer.FCS
                 temp = tnew - tbintree;
                 temp = temp / bintree[0].width;
                 tbintree = tbintree + temp * bintree[0].width;
-                if (newbin1 > debug1) { debug1 = newbin1; }
+                if (newbin1 > DebugMaxPhotonsPerBin) { DebugMaxPhotonsPerBin = newbin1; }
 
                 UpdateBinTreeCcf(newbin1, newbin2);
                 newbin1 = 0;
