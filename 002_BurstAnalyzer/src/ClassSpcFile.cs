@@ -1815,7 +1815,7 @@ namespace Burst_Analyzer
             public SysParams(System.Collections.Hashtable sysParaList)
             {
                 this.AdcResol = (int)sysParaList["SP_ADC_RE"];
-                this.TacRange_ns = ((double)sysParaList["SP_TAC_R"]) * 1e9; ;
+                this.TacRange_ns = ((double)sysParaList["SP_TAC_R"]) * 1e9;
                 this.TacGain = (int)sysParaList["SP_TAC_G"];
                 this.TacOffset = (double)sysParaList["SP_TAC_OF"];
                 TotalPhotonsCount = (uint)sysParaList["SP_PHOT_F"];

@@ -87,11 +87,11 @@ namespace Burst_Analyzer.Configuration
         /// Each numeric setter clamps at the bottom: MinWidth = -5 stores 0, and MaxCount = 0
         /// stores 1. Math.Max returns NaN when given NaN, so a NaN width is kept.
         /// </summary>
-        public double MaxWidth { get { return this.maxWidth; } set { this.maxWidth = Math.Max(0, value); OnPropertyChanged("MaxWidth"); ; } }
-        public double MinWidth { get { return this.minWidth; } set { this.minWidth = Math.Max(0, value); OnPropertyChanged("MinWidth"); ; } }
-        public double DarkWidth { get { return this.darkWidth; } set { this.darkWidth = Math.Max(0, value); OnPropertyChanged("DarkWidth"); ; } }
-        public double EqualizeWidth { get { return this.equalizeWidth; } set { this.equalizeWidth = Math.Max(0, value); OnPropertyChanged("EqualizeWidth"); ; } }
-        public int MaxCount { get { return this.maxCount; } set { this.maxCount = Math.Max(1, value); OnPropertyChanged("MaxCount"); ; } }
+        public double MaxWidth { get { return this.maxWidth; } set { this.maxWidth = Math.Max(0, value); OnPropertyChanged("MaxWidth"); } }
+        public double MinWidth { get { return this.minWidth; } set { this.minWidth = Math.Max(0, value); OnPropertyChanged("MinWidth"); } }
+        public double DarkWidth { get { return this.darkWidth; } set { this.darkWidth = Math.Max(0, value); OnPropertyChanged("DarkWidth"); } }
+        public double EqualizeWidth { get { return this.equalizeWidth; } set { this.equalizeWidth = Math.Max(0, value); OnPropertyChanged("EqualizeWidth"); } }
+        public int MaxCount { get { return this.maxCount; } set { this.maxCount = Math.Max(1, value); OnPropertyChanged("MaxCount"); } }
 
         /// <summary>
         /// Replacing a group raises PropertyChanged here, but changes inside a group are reported
