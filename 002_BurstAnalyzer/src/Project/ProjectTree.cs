@@ -28,6 +28,25 @@ namespace Burst_Analyzer.Project
         // One serializer for save and load: each one made with extra types builds an assembly that is never unloaded.
         private static XmlSerializer _serializer;
 
+        private static XmlSerializer Serializer
+        {
+            get
+            {
+                if (_serializer == null)
+                {
+                    // Every type assignable to ProjectTreeItem or HistogramData, the base classes
+                    // included, is registered, so subclass instances are written with their type marked
+                    // and can be read back.
+                    List<Type> domTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(ProjectTreeItem).IsAssignableFrom(t)).ToList();
+                    List<Type> histogramTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(HistogramData).IsAssignableFrom(t)).ToList();
+                    domTypes.AddRange(histogramTypes);
+
+                    _serializer = new XmlSerializer(typeof(ProjectTree), domTypes.ToArray());
+                }
+                return _serializer;
+            }
+        }
+
         public static class FileVersionCodes
         {
             public const int OriginalFileVersion = 1;
@@ -196,14 +215,7 @@ namespace Burst_Analyzer.Project
         public bool Save(string filename)
         {
             this.CreationDate = DateTime.Now.ToString(CultureInfo.InvariantCulture);
-            // Every type assignable to ProjectTreeItem or HistogramData, the base classes
-            // included, is registered, so subclass instances are written with their type marked
-            // and can be read back.
-            List<Type> domTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(ProjectTreeItem).IsAssignableFrom(t)).ToList();
-            List<Type> histogramTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(HistogramData).IsAssignableFrom(t)).ToList();
-            domTypes.AddRange(histogramTypes);
-
-            XmlSerializer serializer = _serializer ?? (_serializer = new XmlSerializer(typeof(ProjectTree), domTypes.ToArray()));
+            XmlSerializer serializer = Serializer;
             using (TextWriter writer = new StreamWriter(filename))
             {
                 serializer.Serialize(writer, this);
@@ -219,13 +231,7 @@ namespace Burst_Analyzer.Project
                 throw new FileNotFoundException("Error while loading the project-file!\n", filename);
             }
 
-            // This list has to match the one in Save; otherwise derived elements in a saved file
-            // cannot be mapped back to their types.
-            List<Type> domTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(ProjectTreeItem).IsAssignableFrom(t)).ToList();
-            List<Type> histogramTypes = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(HistogramData).IsAssignableFrom(t)).ToList();
-            domTypes.AddRange(histogramTypes);
-
-            XmlSerializer serializer = _serializer ?? (_serializer = new XmlSerializer(typeof(ProjectTree), domTypes.ToArray()));
+            XmlSerializer serializer = Serializer;
 
             ProjectTree newProject = null;
 
